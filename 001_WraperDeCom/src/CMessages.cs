@@ -1104,6 +1104,48 @@ namespace WraperDeCom
             }
         }
 
+        [DispId(29)]
+        [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
+        public void PararExibicao()
+        {
+            Information.Err().Clear();
+            var ErrNo = default(int);
+            try
+            {
+                ErrNo = 10000;
+                if (dt != null)
+                {
+                    ErrNo = 10005;
+                    dt.Stop();
+                    ErrNo = 10010;
+                    dt.IsEnabled = false;
+                    ErrNo = 10015;
+                    dt = null;
+                }
+
+                ErrNo = 10020;
+                if (m_frmInvis != null)
+                {
+                    ErrNo = 10025;
+                    m_frmInvis.Visibility = System.Windows.Visibility.Hidden;
+                }
+
+                ErrNo = 10030;
+                ExibindoTexto = false;
+            }
+            catch (Exception caughtEx)
+            {
+                ProjectData.SetProjectError(caughtEx, ErrNo);
+                Module1.g_ErrNum = Information.Err().Number;
+                Module1.g_ErrDesc = Information.Err().Description;
+                Module1.g_ErrSource = Operators.CompareString(Strings.Mid(Information.Err().Source, 1, 3), "em ", false) == 0 ? Information.Err().Source : ("em CMessages.PararExibicao, linha: " + Conversions.ToString(Information.Erl()));
+                Information.Err().Clear();
+                ExibindoTexto = false;
+                Information.Err().Raise(Module1.g_ErrNum, Module1.g_ErrSource, Module1.g_ErrDesc, null, null);
+                ProjectData.ClearProjectError();
+            }
+        }
+
         public byte[] Serialization
         {
             [DispId(26)]
