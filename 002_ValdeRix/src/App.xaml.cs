@@ -17,7 +17,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime;
 using System.Windows.Ink;
 using System.Drawing.Text;
-using wrpcom;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -261,6 +260,8 @@ namespace ValdeRix
                 return appTitle;
             }
         }
+
+        public static string StdMsgBoxTitle { get { return AppTitle; } }
 
         static string m_AnnounceLinkNR = "";
         public static string AnnounceLinkNR
@@ -604,6 +605,12 @@ namespace ValdeRix
 
                 App.WorkDBFile = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Lorsavan\ValdeRix 4.0\Work.mdb");
 
+                // A data file that is missing is created empty from its schema script.
+                string dataDir = Path.GetDirectoryName(App.WorkDBFile);
+                SchemaScripts.CreateIfMissing(App.WorkDBFile, @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + App.WorkDBFile + ";", "Work");
+                SchemaScripts.CreateIfMissing(Path.Combine(dataDir, "Autor.mdb"), @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Path.Combine(dataDir, "Autor.mdb") + ";Jet OLEDB:Database Password=" + "<user-db-password>" + ";", "Autor");
+                SchemaScripts.CreateIfMissing(Path.Combine(dataDir, "valderixuser.mdb"), @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Path.Combine(dataDir, "valderixuser.mdb") + ";Jet OLEDB:Database Password=" + "<user-db-password>" + ";", "valderixuser");
+
                 string localDir = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Lorsavan\ValdeRix 4.0");
 
                 App.DBFileName = System.IO.Path.Combine(localDir, @"valderix.mdb");
@@ -620,6 +627,7 @@ namespace ValdeRix
 
                 App.DBResFileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Lorsavan\ValdeRix 4.0\silentres.mdb");
                 App.ResConnectionString = @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + App.DBResFileName + ";Jet OLEDB:Database Password=" + "<res-db-password>" + ";";
+                SchemaScripts.CreateIfMissing(App.DBResFileName, App.ResConnectionString, "silentres");
 
 
                 App.ResConnection.Open();
@@ -683,6 +691,7 @@ namespace ValdeRix
                 {
                     ValdeRix.ViewModels.Settings.Instance.ThemeName = "ExpressionDark";
                 }
+                App.ApplyTheme(this, ValdeRix.ViewModels.Settings.Instance.ThemeName);
 
                 App.Connection.Open();
                 cmd = new OleDbCommand("Select * From RapidReading", App.Connection);

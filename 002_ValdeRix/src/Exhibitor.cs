@@ -768,6 +768,8 @@ namespace ValdeRix
                         // file is written only when no usable file exists yet, and it is reused on
                         // replays.
                         msg3.WMPlayer = new WMPLib.WindowsMediaPlayerClass();
+                        msg3.WMPlayer.PlayStateChange += Player_PlayStateChange;
+                        msg3.WMPlayer.MediaError += Player_MediaError;
 
                         // The file path is usable only if it is non-blank and the file still
                         // exists on disk.

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using ValdeRix.ViewModels;
 using System.ComponentModel;
+using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows.Threading;
 using System.Reflection;
@@ -59,7 +60,7 @@ namespace ValdeRix
 				Settings.Instance.PropertyChanged += Settings_PropertyChanged;
 				App.PropertyChanged += Registration_PropertyChanged;
 				ScreenSaverMonitor.ScreenSaverActivated += ScreenSaverActivated;
-				App.MainModel.MessageLists.SourceCollection.CollectionChanged += MessageListsCollectionViewChanged;
+				((ObservableCollection<MessageList>)App.MainModel.MessageLists.SourceCollection).CollectionChanged += MessageListsCollectionViewChanged;
 				foreach (MessageList m in App.MainModel.MessageLists)
 				{
 					m.PropertyChanged += MessageList_PropertyChanged;
@@ -324,7 +325,7 @@ namespace ValdeRix
 				// The test works on a deep copy, so applying its pending edit does not commit
 				// changes on the message being edited. The copy is queued three times, so the test
 				// shows it three times.
-				Message TestMessage = Util.DeepCopy(m);
+				Message TestMessage = Util.DeepCopy<Message>(m);
 				TestMessage.ApplyEdit();
 				TestList.AddMessage(TestMessage);
 				TestList.AddMessage(TestMessage);
@@ -399,7 +400,7 @@ namespace ValdeRix
 		{
 			if (e2.AbnormalEnd)
 			{
-				if (ValdeRix.ViewModels.Util.MessageBox(
+				if (Util.MessageBox(
 					"Ocorreu um término anormal de exibição da lista de mensagens '"
 					+ ActiveMessageList.Title + "'" + Environment.NewLine
 					+ "Deseja continuar?",
@@ -617,7 +618,7 @@ namespace ValdeRix
 		private void UpdateActiveMessageList()
 		{
 			int? iActive = null;
-			int iCount = App.MainModel.MessageLists.SourceCollection.Count;
+			int iCount = ((ObservableCollection<MessageList>)App.MainModel.MessageLists.SourceCollection).Count;
 			// Unregistered copies always rotate only the first list and ignore the shuffle order.
 			if (!App.Registration.RegisteredApp)
 			{
@@ -695,7 +696,7 @@ namespace ValdeRix
 					UpdateActiveMessageList();
 				if (ActiveMessageList != null)
 				{
-					m = ActiveMessageList.Messages.SourceCollection[ActiveMessageList.NextMessageIndex];
+					m = ((ObservableCollection<Message>)ActiveMessageList.Messages.SourceCollection)[ActiveMessageList.NextMessageIndex];
 					ActiveMessageList.NextMessageIndex++;
 				}
 				else
@@ -704,7 +705,7 @@ namespace ValdeRix
 			else
 			{
 				// Unregistered copies always show the first message of the list.
-				m = ActiveMessageList.Messages.SourceCollection[0];
+				m = ((ObservableCollection<Message>)ActiveMessageList.Messages.SourceCollection)[0];
 				ActiveMessageList.NextMessageIndex = 0;
 			}
 			PlayingMessageList = true;
@@ -717,7 +718,7 @@ namespace ValdeRix
 			// The review messages wrap back to the first one after the last.
 			if (ErrorsMessages.NextMessageIndex >= ErrorsMessages.Messages.Count)
 				ErrorsMessages.NextMessageIndex = 0;
-			Message m = ErrorsMessages.Messages.SourceCollection[ErrorsMessages.NextMessageIndex];
+			Message m = ((ObservableCollection<Message>)ErrorsMessages.Messages.SourceCollection)[ErrorsMessages.NextMessageIndex];
 			ErrorsMessages.NextMessageIndex++;
 
 			PlayingMessageList = true;
@@ -914,12 +915,12 @@ namespace ValdeRix
 				UpdateRandomOrder(); // Um pouco fora de lugar aqui, mas não custa refazer em caso de a base ter atualizado o tamanho.
 
 			MessageList ml;
-			int iCount = App.MainModel.MessageLists.SourceCollection.Count;
+			int iCount = ((ObservableCollection<MessageList>)App.MainModel.MessageLists.SourceCollection).Count;
 			// With a single list, the rotation index is ignored and list 0 is returned or null. An
 			// empty collection also returns null.
 			if (iCount == 1)
 			{ // Única lista. Se não estiver sendo editada e tiver 1 ou mais mensagens, retorna-a.
-				ml = App.MainModel.MessageLists.SourceCollection[0];
+				ml = ((ObservableCollection<MessageList>)App.MainModel.MessageLists.SourceCollection)[0];
 				if (!ml.InEdition && ml.Messages.Count > 0 && VerifyIfMessageListIsActiveToday(ml))
 					NextActiveIdx = 0;
 				return NextActiveIdx;
@@ -951,7 +952,7 @@ namespace ValdeRix
 				{
 					TestingIdx = i;
 				}
-				ml = App.MainModel.MessageLists.SourceCollection[TestingIdx];
+				ml = ((ObservableCollection<MessageList>)App.MainModel.MessageLists.SourceCollection)[TestingIdx];
 				if (!ml.InEdition && ml.Messages.Count > 0 && VerifyIfMessageListIsActiveToday(ml))
 				{
 					NextActiveIdx = i;
@@ -1208,7 +1209,7 @@ namespace ValdeRix
 				{
 					// The existing list and its EndOfMessages subscription are reused. Only the
 					// messages are replaced.
-					ErrorsMessages.Messages.SourceCollection.Clear();
+					((ObservableCollection<Message>)ErrorsMessages.Messages.SourceCollection).Clear();
 				}
 
 				string sqlcmd = "Select Count(idii) As Contagem From EC";
@@ -1234,7 +1235,7 @@ namespace ValdeRix
 				#region Getting all messages with erros in 1 single select to the total reserved of 20 messages
 				rd = Util.GetResDataReader(
 					"Select ii.IdL, ii.IdR, Count(E.Idii) as Contagem From "
-					+ "[;DATABASE=" + App.DBFileName + ";PWD=DB_PASSWORD_PLACEHOLDER].EC as E"
+					+ "[;DATABASE=" + App.DBFileName + ";PWD=<user-db-password>].EC as E"
 					+ " INNER JOIN ii ON E.Idii = ii.Id"
 					+ " GROUP By ii.IdL, ii.IdR "
 					+ "ORDER BY rnd(INT(NOW* ii.IdL )-NOW* ii.IdL)");
@@ -1257,7 +1258,7 @@ namespace ValdeRix
 
 					OleDbDataReader rdMsgs = Util.GetResDataReader(
 						"SELECT Top " + IdLRegistros.ToString() + " v.vv, v.vv2 FROM [" + TblName + "] as v "
-						+ "Inner Join [;DATABASE=" + App.DBFileName + ";PWD=DB_PASSWORD_PLACEHOLDER].EC On (v.Id = EC.Idvv) "
+						+ "Inner Join [;DATABASE=" + App.DBFileName + ";PWD=<user-db-password>].EC On (v.Id = EC.Idvv) "
 						+ "ORDER BY rnd(INT(NOW * v.Id )-NOW * v.Id)");
 
 					LoadErrorsMessagesFromReader(rdMsgs);
@@ -1294,7 +1295,7 @@ namespace ValdeRix
 					// The second column is read as long binary and decrypted into text.
 					cm.TextMessage2 = Util.DecryptUTF8Bytes(Util.GetLongBinaryValue(rd, 1));
 
-					ErrorsMessages.Messages.SourceCollection.Add(cm);
+					((ObservableCollection<Message>)ErrorsMessages.Messages.SourceCollection).Add(cm);
 				}
 				rd.Close();
 			}

@@ -21,7 +21,6 @@ using System.Windows.Media.Animation;
 using System.Globalization;
 using System.Security.Cryptography;
 using Yeti.MMedia;
-using Yeti.MMedia.Mp3;
 using System.Xml.Serialization;
 using Yeti.WMFSdk;
 using System.Diagnostics;
@@ -1390,7 +1389,7 @@ namespace ValdeRix
             return null;
         }
 
-        public static int StopWhile(Func breakLoopInnerCondition, Func whileCondition)
+        public static int StopWhile(Func<bool> breakLoopInnerCondition, Func<bool> whileCondition)
         {
             do
             {
@@ -1405,7 +1404,7 @@ namespace ValdeRix
             return -1;
         }
 
-        public static void RunWhile(Func whileCondition, Action<object> task)
+        public static void RunWhile(Func<bool> whileCondition, Action<object> task)
         {
             do
             {

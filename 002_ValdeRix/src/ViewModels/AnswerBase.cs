@@ -1,4 +1,3 @@
-using CLWaveLib;
 
 namespace ValdeRix.ViewModels
 {

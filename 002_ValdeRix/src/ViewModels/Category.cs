@@ -195,7 +195,7 @@ namespace ValdeRix.ViewModels {
 					+ " Order By Title";
 
 			try {
-				using(new ValdeRix.Utility.WpfHourGlass()) {		//	pedindo o Ampulheta...:)
+				using(new WpfHourGlass()) {		//	pedindo o Ampulheta...:)
 
 					App.ResConnection.Open();
 

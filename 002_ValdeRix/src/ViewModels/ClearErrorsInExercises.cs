@@ -52,10 +52,10 @@ namespace ValdeRix.ViewModels
                             // Lists only language pairs that have at least one recorded error, by
                             // joining against the grouped error table in the database file named
                             // by App.DBFileName.
-                            sqlCommand = "Select L1.IdL1, L1.Language1, L2.IdL2, L2.Language2 From (Select i.Id, K.Id As IdL1, K.dd As Language1 From KKK as K, iiwks as i Where K.IsTranslation=True And K.Id = i.IdL) As L1, (Select i.Id,K.Id As IdL2, K.dd As Language2 From KKK as K, iiwks as i Where K.IsTranslation=True And K.Id = i.IdR) As L2, (Select Count(idiiwks), idiiwks FROM [;DATABASE=" + App.DBFileName + ";PWD=DB_PASSWORD_PLACEHOLDER].ET GROUP BY idiiwks) As E Where L1.Id = L2.Id AND L2.Id = E.idiiwks ORDER BY L1.Language1, L2.Language2";
+                            sqlCommand = "Select L1.IdL1, L1.Language1, L2.IdL2, L2.Language2 From (Select i.Id, K.Id As IdL1, K.dd As Language1 From KKK as K, iiwks as i Where K.IsTranslation=True And K.Id = i.IdL) As L1, (Select i.Id,K.Id As IdL2, K.dd As Language2 From KKK as K, iiwks as i Where K.IsTranslation=True And K.Id = i.IdR) As L2, (Select Count(idiiwks), idiiwks FROM [;DATABASE=" + App.DBFileName + ";PWD=<user-db-password>].ET GROUP BY idiiwks) As E Where L1.Id = L2.Id AND L2.Id = E.idiiwks ORDER BY L1.Language1, L2.Language2";
                             break;
                         case ErrorType.Crosswords:
-                            sqlCommand = "Select L1.IdL1, L1.Language1, L2.IdL2, L2.Language2 From (Select i.Id, K.Id As IdL1, K.dd As Language1 From KKK as K, ii as i Where K.IsTranslation=True And K.Id = i.IdL) As L1, (Select i.Id,K.Id As IdL2, K.dd As Language2 From KKK as K, ii as i Where K.IsTranslation=True And K.Id = i.IdR) As L2, (Select Count(idii), idii FROM [;DATABASE=" + App.DBFileName + ";PWD=DB_PASSWORD_PLACEHOLDER].EC GROUP BY idii) As E Where L1.Id = L2.Id AND L2.Id = E.idii ORDER BY L1.Language1, L2.Language2";
+                            sqlCommand = "Select L1.IdL1, L1.Language1, L2.IdL2, L2.Language2 From (Select i.Id, K.Id As IdL1, K.dd As Language1 From KKK as K, ii as i Where K.IsTranslation=True And K.Id = i.IdL) As L1, (Select i.Id,K.Id As IdL2, K.dd As Language2 From KKK as K, ii as i Where K.IsTranslation=True And K.Id = i.IdR) As L2, (Select Count(idii), idii FROM [;DATABASE=" + App.DBFileName + ";PWD=<user-db-password>].EC GROUP BY idii) As E Where L1.Id = L2.Id AND L2.Id = E.idii ORDER BY L1.Language1, L2.Language2";
                             break;
                     }
 
@@ -149,12 +149,12 @@ namespace ValdeRix.ViewModels
                         {
                             case ErrorType.IdiomTests:
                                 command
-                                    = "DELETE ET.* FROM [;DATABASE=" + App.DBFileName + ";PWD=DB_PASSWORD_PLACEHOLDER].ET, iiWks as i WHERE ET.idiiwks = i.Id And i.IdL="
+                                    = "DELETE ET.* FROM [;DATABASE=" + App.DBFileName + ";PWD=<user-db-password>].ET, iiWks as i WHERE ET.idiiwks = i.Id And i.IdL="
                                     + subjPair.IdSubject1.ToString() + " And i.IdR=" + subjPair.IdSubject2.ToString();
                                 break;
                             case ErrorType.Crosswords:
                                 command
-                                    = "DELETE EC.* FROM [;DATABASE=" + App.DBFileName + ";PWD=DB_PASSWORD_PLACEHOLDER].EC, ii as i WHERE EC.idii = i.Id And i.IdL="
+                                    = "DELETE EC.* FROM [;DATABASE=" + App.DBFileName + ";PWD=<user-db-password>].EC, ii as i WHERE EC.idii = i.Id And i.IdL="
                                     + subjPair.IdSubject1.ToString() + " And i.IdR=" + subjPair.IdSubject2.ToString();
                                 break;
                         }
@@ -171,12 +171,12 @@ namespace ValdeRix.ViewModels
                             {
                                 case ErrorType.IdiomTests:
                                     command
-                                        = "Select Count(ET.idiiwks) FROM [;DATABASE=" + App.DBFileName + ";PWD=DB_PASSWORD_PLACEHOLDER].ET, iiWks as i WHERE ET.idiiwks = i.Id And i.IdL="
+                                        = "Select Count(ET.idiiwks) FROM [;DATABASE=" + App.DBFileName + ";PWD=<user-db-password>].ET, iiWks as i WHERE ET.idiiwks = i.Id And i.IdL="
                                         + subjPair.IdSubject1.ToString() + " And i.IdR=" + subjPair.IdSubject2.ToString();
                                     break;
                                 case ErrorType.Crosswords:
                                     command
-                                        = "Select Count(EC.idii) FROM [;DATABASE=" + App.DBFileName + ";PWD=DB_PASSWORD_PLACEHOLDER].EC, ii as i WHERE EC.idii = i.Id And i.IdL="
+                                        = "Select Count(EC.idii) FROM [;DATABASE=" + App.DBFileName + ";PWD=<user-db-password>].EC, ii as i WHERE EC.idii = i.Id And i.IdL="
                                         + subjPair.IdSubject1.ToString() + " And i.IdR=" + subjPair.IdSubject2.ToString();
                                     break;
                             }

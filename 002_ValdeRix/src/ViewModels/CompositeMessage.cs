@@ -73,6 +73,7 @@ namespace ValdeRix.ViewModels
         public WindowsMediaPlayer WMPlayer
         {
             get { return m_WMPlayer; }
+            set { m_WMPlayer = value; }
         }
         public WaveOutPlayer SoundPlayer
         {
@@ -392,7 +393,7 @@ namespace ValdeRix.ViewModels
 
             // Only PCM and IEEE float wave formats are accepted for playback through the wave
             // output player.
-            if (m_Format.wFormatTag != CWaveFile.WAVE_FORMAT_PCM && m_Format.wFormatTag != CWaveFile.WAVE_FORMAT_IEEE_FLOAT)
+            if (m_Format.wFormatTag != (ushort)WaveFormatFriendly.WAVE_FORMAT_PCM && m_Format.wFormatTag != (ushort)WaveFormatFriendly.WAVE_FORMAT_IEEE_FLOAT)
             {
                 throw new LocalHandledException("Apenas arquivos de som Wave do tipo PCM são aceitos.");
             }

@@ -219,7 +219,7 @@ namespace ValdeRix.ViewModels
 
                     // Same format check as SetSoundAudioStream, so only sounds that can later be
                     // played are stored.
-                    if (format.wFormatTag != CWaveFile.WAVE_FORMAT_PCM && format.wFormatTag != CWaveFile.WAVE_FORMAT_IEEE_FLOAT)
+                    if (format.wFormatTag != (ushort)WaveFormatFriendly.WAVE_FORMAT_PCM && format.wFormatTag != (ushort)WaveFormatFriendly.WAVE_FORMAT_IEEE_FLOAT)
                     {
                         throw new LocalHandledException("Apenas arquivos de som convertíveis para Wave do tipo PCM são aceitos.");
                     }

@@ -317,7 +317,7 @@ namespace ValdeRix.ViewModels
                         }
                         else
                         {
-                            texto = "Select k.IdL1, K.dd As Language1 From KKK as K, iiwks as i Where K.IsTranslation=false And K.Id = i.IdL";
+                            texto = "Select K.Id As IdL1, K.dd As Language1 From KKK as K, iiwks as i Where K.IsTranslation=false And K.Id = i.IdL";
                         }
                         OleDbCommand cmd = new OleDbCommand(texto, App.ResConnection);
                         cmd.CommandType = System.Data.CommandType.Text;
@@ -494,7 +494,7 @@ namespace ValdeRix.ViewModels
                 // brought back into a test.
                 OleDbDataReader reader = Util.GetResDataReader("SELECT Count(*) FROM [;DATABASE="
                     + App.DBFileName
-                    + ";PWD=YOUR_DB_PASSWORD].ET As ETx Inner Join IIWks On (ETx.EDate < "
+                    + ";PWD=<user-db-password>].ET As ETx Inner Join IIWks On (ETx.EDate < "
                     + Util.DateTimeSQL(DateTime.Now.Subtract(new TimeSpan(Settings.Instance.DaysErrorsReturn, Settings.Instance.HoursErrorsReturn, 0, 0)))
                     + " And ETx.Idiiwks=IIWks.Id And IIWks.IdL=" + subjectPair.IdSubject1.ToString()
                     + " And IIWks.IdR=" + subjectPair.IdSubject2.ToString() + ")", null);
@@ -514,7 +514,7 @@ namespace ValdeRix.ViewModels
                     // most recent error date first, random order among equal dates. EDate is kept
                     // so a later save updates the error instead of inserting it again.
                     cmd = new OleDbCommand("SELECT Top " + i.ToString() + " v.Id,v.vv, v.dd, v.dd2, ETx.EDate INTO [;DATABASE=" + this.TempFileName + ";].[" + tableName + "] FROM [" + tableName + "] as v Inner Join (Select ET.Idee, ET.EDate FROM iiwks INNER JOIN [;DATABASE="
-                        + App.DBFileName + ";PWD=YOUR_DB_PASSWORD].ET ON (iiwks.Id = ET.Idiiwks And IIWks.IdL="
+                        + App.DBFileName + ";PWD=<user-db-password>].ET ON (iiwks.Id = ET.Idiiwks And IIWks.IdL="
                         + subjectPair.IdSubject1.ToString() + " And IIWks.IdR=" + subjectPair.IdSubject2.ToString() + ")) As ETx On (ETx.EDate < "
                         + Util.DateTimeSQL(DateTime.Now.Subtract(new TimeSpan(Settings.Instance.DaysErrorsReturn, Settings.Instance.HoursErrorsReturn, 0, 0)))
                         + String.Format(" And v.Id = ETx.Idee) ORDER BY ETx.EDate DESC, rnd(INT(NOW*v.Id )-NOW*v.Id)"), App.ResConnection);
@@ -589,7 +589,7 @@ namespace ValdeRix.ViewModels
         {
             try
             {
-                string texto = "DELETE ETx.* From [;DATABASE=" + App.DBFileName + ";PWD=YOUR_DB_PASSWORD].ET As ETx INNER JOIN (SELECT Id as iiwksId FROM iiwks WHERE IdL=" 
+                string texto = "DELETE ETx.* From [;DATABASE=" + App.DBFileName + ";PWD=<user-db-password>].ET As ETx INNER JOIN (SELECT Id as iiwksId FROM iiwks WHERE IdL=" 
                     + this.IdLanguage1.ToString() + " AND IdR=" + this.m_IdLanguage2.ToString()
                     + ") As I ON (ETx.Idiiwks=I.iiwksId And ETx.Idee In ";
                 string idlist="";
@@ -668,14 +668,14 @@ namespace ValdeRix.ViewModels
                 // return delay.
                 if (ci.ErrorDate == new DateTime())
                 {
-                    texto = "Insert Into [;DATABASE=" + App.DBFileName + ";PWD=YOUR_DB_PASSWORD].ET Select i.Id as Idiiwks, "
+                    texto = "Insert Into [;DATABASE=" + App.DBFileName + ";PWD=<user-db-password>].ET Select i.Id as Idiiwks, "
                         + ci.ExpressionId.ToString() + " as Idee,"
                         + Util.DateTimeSQL(DateTime.Now) + " as EDate From (SELECT Id From iiwks Where IdL="
                         + this.IdLanguage1.ToString() + " And IdR=" + this.IdLanguage2.ToString() + ") as i";
                 }
                 else
                 {
-                    texto = "Update [;DATABASE=" + App.DBFileName + ";PWD=YOUR_DB_PASSWORD].ET INNER JOIN (SELECT Id From iiwks Where IdL="
+                    texto = "Update [;DATABASE=" + App.DBFileName + ";PWD=<user-db-password>].ET INNER JOIN (SELECT Id From iiwks Where IdL="
                         + this.IdLanguage1.ToString() + " And IdR=" + this.IdLanguage2.ToString()
                         + ") as i ON (ET.IdiiWks=i.Id And " + ci.ExpressionId.ToString() + " = ET.Idee) SET EDate="
                         + Util.DateTimeSQL(DateTime.Now);

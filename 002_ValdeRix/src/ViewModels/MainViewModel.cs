@@ -35,6 +35,7 @@ namespace ValdeRix.ViewModels
 		private RelayCommand commandImportOldMessages;
 		private RelayCommand commandSaveMessageLists;
 		private RelayCommand commandClearErrors;
+		private RelayCommand commandClearErrorsInExercises;
 		private MessageListsExhibitor m_MessageListsExhibitor;
 		private RelayCommand commandPasswordRecoveryQuestion;
 		private GenericInteractionRequestObj m_MessageListsNotification;
@@ -121,6 +122,7 @@ namespace ValdeRix.ViewModels
 				commandImportAuthorData = new RelayCommand(CommandImportAuthorData_Executed, CanExecute_CommandImportAuthorData);
 				commandRegistration = new RelayCommand(CommandRegistration_Executed, CanExecute_CommandRegistration);
 				commandClearErrors = new RelayCommand(CommandClearErrors_Executed, CanExecute_CommandClearErrors);
+				commandClearErrorsInExercises = new RelayCommand(CommandClearErrorsInExercises_Executed);
 				commandPasswordRecoveryQuestion = new RelayCommand(commandPasswordRecoveryQuestion_Executed, CanExecute_commandPasswordRecoveryQuestion);
 				commandRemovePassword = new RelayCommand(CommandRemovePassword_Executed, CanExecute_CommandRemovePassword);
 				commandApplyTheme = new RelayCommand(CommandApplyTheme_Executed, CanExecute_CommandApplyTheme);
@@ -182,7 +184,7 @@ namespace ValdeRix.ViewModels
 				{
 					MessageListsExhibitor.StopPlayingLists(false);
 				}
-				Util.CompactAccessDatabase(App.DBResFileName, "<stock-db-password>");
+				Util.CompactAccessDatabase(App.DBResFileName, "<res-db-password>");
 				Util.MessageBox("Arquivo de dados do estoque foi compactado com sucesso!", App.StdMsgBoxTitle, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.Cancel, MessageBoxOptions.None);
 				if (FoiPausado)
 				{
@@ -704,6 +706,22 @@ namespace ValdeRix.ViewModels
 			}
 		}
 		bool CanExecute_CommandClearErrors(object args) { return true; }
+		public RelayCommand CommandClearErrorsInExercises
+		{
+			get { return commandClearErrorsInExercises; }
+		}
+
+		void CommandClearErrorsInExercises_Executed(object args)
+		{
+			try
+			{
+				GenericInteractionNotification.Raise(new GenericInteractionRequestEventArgs(new ClearErrorsInExercises((ErrorType)args), ModalityType.Global, "", InteractionRequestType.Dialog));
+			}
+			catch (Exception exc)
+			{
+				Util.ShowEventHandlerError(exc, MethodBase.GetCurrentMethod());
+			}
+		}
 		public RelayCommand CommandApplyTheme
 		{
 			get { return commandApplyTheme; }

@@ -428,7 +428,7 @@ namespace ValdeRix.ViewModels
                         }
                         if (!this.SaveToStock)
                         {
-                            cmd.Parameters.AddWithValue("@Data", Util.SerializeObject<Message>(this));
+                            cmd.Parameters.AddWithValue("@Data", Util.SerializeObject(this));
                         }
                         else
                         {
@@ -439,7 +439,7 @@ namespace ValdeRix.ViewModels
                             m_SaveToStock = false;
                             // Notice that the 'SaveToStock' property has to be false here. We don't want to 
                             // save the stock repeatedly.
-                            cmd.Parameters.AddWithValue("@Data", Util.SerializeObject<Message>(this));
+                            cmd.Parameters.AddWithValue("@Data", Util.SerializeObject(this));
                             m_SaveToStock = true;
                         }
                         if (sound != null)
@@ -485,7 +485,7 @@ namespace ValdeRix.ViewModels
                         cmd.Transaction = trs;
                         cmd.Parameters.AddWithValue("@MessageListId", this.MessageListId);
                         cmd.Parameters.AddWithValue("@Type", this.Type);
-                        cmd.Parameters.AddWithValue("@Data", Util.SerializeObject<Message>(this));
+                        cmd.Parameters.AddWithValue("@Data", Util.SerializeObject(this));
                         cmd.Parameters.AddWithValue("@Key", this.Key);
                         cmd.Parameters.AddWithValue("@Id", this.Id);
                         // Retorna 0 se algum erro ocorreu.

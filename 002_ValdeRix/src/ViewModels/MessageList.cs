@@ -610,7 +610,7 @@ namespace ValdeRix.ViewModels
         {
             if (this.IsAuthorData && ((IAuthorData)this).AuthorId != ((IAuthorData)Settings.Instance).AuthorId)
             {
-                Util.MessageBox("Alterações nesta programação não podem ser feitas por ser conteúdo de autor.", Util.AppTitle);
+                Util.MessageBox("Alterações nesta programação não podem ser feitas por ser conteúdo de autor.", App.AppTitle);
                 return;
             }       
             ListView lv = args as ListView;
@@ -642,7 +642,7 @@ namespace ValdeRix.ViewModels
         {
             if (this.IsAuthorData && ((IAuthorData)this).AuthorId != ((IAuthorData)Settings.Instance).AuthorId)
             {
-                Util.MessageBox("Alterações nesta programação não podem ser feitas por ser conteúdo de autor.", Util.AppTitle);
+                Util.MessageBox("Alterações nesta programação não podem ser feitas por ser conteúdo de autor.", App.AppTitle);
                 return;
             }  
             ListView lv = args as ListView;
@@ -716,7 +716,7 @@ namespace ValdeRix.ViewModels
                 OleDbDataReader rdr = Util.GetDataReader("Select Data, Id, MessageListId, Type From Messages Where MessageListId = " + this.Id.ToString(), null);
                 while (rdr.Read())
                 {
-                    Message m = Util.DesserializeObject<Message>(rdr, MessageFields.DataOrdinal);
+                    Message m = Util.DesserializeObject<Message>(rdr, (int)MessageFields.DataOrdinal);
                     m.Id = rdr.GetInt32((int)MessageFields.Id);
                     m.Parent = this;
                     m.MarkDirty(false);
@@ -830,7 +830,7 @@ namespace ValdeRix.ViewModels
                     }
                     else
                     {
-                        Util.MessageBox("A mensagem contém dados inválidos e não pode ser salva.", Util.AppTitle);
+                        Util.MessageBox("A mensagem contém dados inválidos e não pode ser salva.", App.AppTitle);
                     }
                 }
             }
@@ -939,7 +939,7 @@ namespace ValdeRix.ViewModels
             {
                 if (this.IsAuthorData && ((IAuthorData)this).AuthorId != ((IAuthorData)Settings.Instance).AuthorId)
                 {
-                    Util.MessageBox("Alterações nesta programação não podem ser feitas por ser conteúdo de autor.", Util.AppTitle);
+                    Util.MessageBox("Alterações nesta programação não podem ser feitas por ser conteúdo de autor.", App.AppTitle);
                     return;
                 }                
                 bool ld = this.IsDirty;
@@ -951,7 +951,7 @@ namespace ValdeRix.ViewModels
                 EnumerationExtension.EnumerationMember em = (EnumerationExtension.EnumerationMember)args;
                 if (em == null)
                 {
-                    Util.MessageBox("Faltando informar o tipo da nova mensagem.", Util.AppTitle);
+                    Util.MessageBox("Faltando informar o tipo da nova mensagem.", App.AppTitle);
                     return;
                 }
                 MsgType type = (MsgType)em.Value;
@@ -1016,7 +1016,7 @@ namespace ValdeRix.ViewModels
             {
                 if (this.IsAuthorData && ((IAuthorData)this).AuthorId != ((IAuthorData)Settings.Instance).AuthorId)
                 {
-                    Util.MessageBox("Alterações nesta programação não podem ser feitas por ser conteúdo de autor.",Util.AppTitle);
+                    Util.MessageBox("Alterações nesta programação não podem ser feitas por ser conteúdo de autor.",App.AppTitle);
                     return;
                 }    
                 bool ld = this.IsDirty;
@@ -1071,7 +1071,7 @@ namespace ValdeRix.ViewModels
                 {
                     if (IsAuthorData && ((IAuthorData)this).AuthorId != ((IAuthorData)Settings.Instance).AuthorId)
                     {
-                        Util.MessageBox("Alterações nesta programação não podem ser feitas por ser conteúdo de autor.", Util.AppTitle);
+                        Util.MessageBox("Alterações nesta programação não podem ser feitas por ser conteúdo de autor.", App.AppTitle);
                         return;
                     }                
                     if (Util.MessageBox("Tem certeza de que deseja excluir a mensagem selecionada?", App.AppTitle, MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
@@ -1092,7 +1092,7 @@ namespace ValdeRix.ViewModels
                     m.MarkDeleted(true);
                     MarkChildChanged(true);
                     this.Messages.Filter = FilterDeletedMessages;
-                    Util.MessageBox("A mensagem foi marcada para exclusão!", Util.AppTitle);
+                    Util.MessageBox("A mensagem foi marcada para exclusão!", App.AppTitle);
                 }
             }
             catch (Exception ex)
@@ -1172,12 +1172,12 @@ namespace ValdeRix.ViewModels
             {
                 if (this.IsAuthorData && ((IAuthorData)this).AuthorId != ((IAuthorData)Settings.Instance).AuthorId)
                 {
-                    Util.MessageBox("Alterações nesta programação não podem ser salvas por ser conteúdo de autor.", Util.AppTitle);
+                    Util.MessageBox("Alterações nesta programação não podem ser salvas por ser conteúdo de autor.", App.AppTitle);
                     return;
                 }                
                 if (this.MessageInEdition != null)
                 {
-                    Util.MessageBox("Você está editando uma mensagem e deve concluir ou cancelar sua edição antes de comandar o salvamento da programação.", Util.AppTitle);
+                    Util.MessageBox("Você está editando uma mensagem e deve concluir ou cancelar sua edição antes de comandar o salvamento da programação.", App.AppTitle);
                     return;
                 }
                 using (new WpfHourGlass())
@@ -1192,7 +1192,7 @@ namespace ValdeRix.ViewModels
                 // duplicate-name message as well.
                 if (Util.GetExceptionHResult(ex) == -2147467259)
                 {
-                    Util.MessageBox("Você já tem uma programação salva com este nome. Altere o nome para poder salvá-la.", Util.AppTitle);
+                    Util.MessageBox("Você já tem uma programação salva com este nome. Altere o nome para poder salvá-la.", App.AppTitle);
                 }
                 else
                 {
@@ -1678,17 +1678,17 @@ namespace ValdeRix.ViewModels
                             switch (m.Type)
                             {
                                 case MsgType.Text:
-                                    r = new TextResource();
+                                    r = new TextResource(null, false);
                                     ((TextResource)r).Message = ((Text)m).MessageText;
                                     Stock.Instance.UpdatesNeeded |= UpdateStockLists.TextResources;
                                     break;
                                 case MsgType.Image:
-                                    r = new ImageResource();
-                                    ((ImageResource)r).ImageData = ((ValdeRix.Image)m).SourceBytes;
+                                    r = new ImageResource(null, false);
+                                    ((ImageResource)r).ImageData = ((ValdeRix.ViewModels.Image)m).SourceBytes;
                                     Stock.Instance.UpdatesNeeded |= UpdateStockLists.ImageResources;
                                     break;
                                 case MsgType.Sound:
-                                    r = new SoundResource();
+                                    r = new SoundResource(null, false);
                                     ((SoundResource)r).SoundData = ((Sound)m).SoundBytes;
                                     ((SoundResource)r).Title = ((Sound)m).Title;
                                     ((SoundResource)r).TimesToReplay = ((Sound)m).TimesToReplay;
@@ -1699,7 +1699,7 @@ namespace ValdeRix.ViewModels
                                     Stock.Instance.UpdatesNeeded |= UpdateStockLists.SoundResources;
                                     break;
                                 case MsgType.Composite:
-                                    r = new CompositeResource();
+                                    r = new CompositeResource(null, false);
                                     ((CompositeResource)r).TextMessage1 = ((CompositeMessage)m).TextMessage1;
                                     ((CompositeResource)r).TextMessage2 = ((CompositeMessage)m).TextMessage2;
                                     ((CompositeResource)r).Image1Bytes = ((CompositeMessage)m).Image1Bytes;
@@ -1840,7 +1840,7 @@ namespace ValdeRix.ViewModels
                     Message msg = Clipboard.GetData("Message") as Message;
                     if (!msg.IsValid)
                     {
-                        Util.MessageBox("A mensagem possui dados inválidos e não pode ser adicionada à programação.", Util.AppTitle);
+                        Util.MessageBox("A mensagem possui dados inválidos e não pode ser adicionada à programação.", App.AppTitle);
                         return;
                     }
                     Message newMsg = msg.Clone<Message>();
@@ -1881,7 +1881,7 @@ namespace ValdeRix.ViewModels
                         {
                             return;
                         }
-                        ValdeRix.Image i = new ValdeRix.Image();
+                        ValdeRix.ViewModels.Image i = new ValdeRix.ViewModels.Image();
                         i.SourceBytes = ((ImageResource)res).ImageData;
                         i.Ordinal = this.Messages.Count;
                         i.MarkNew(true);

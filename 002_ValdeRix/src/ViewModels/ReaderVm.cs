@@ -995,7 +995,7 @@ namespace ValdeRix.ViewModels
             this.WordsPerMinute = 200;
             this.PanelWidth = PanelWidthEnum.Quatrocentos;
             this.Font = DefaultFont;
-            this.ColorData = new ColorFont.RGBA(128, 128, 128, 255);
+            this.ColorData = new RGBA(128, 128, 128, 255);
         }
 
         /// <summary>

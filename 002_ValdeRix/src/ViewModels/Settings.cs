@@ -106,6 +106,7 @@ namespace ValdeRix.ViewModels
             DefaultFont = new FontInfo(new FontFamily("Microsoft Sans Serif"), 14.0, FontStyles.Normal, FontStretches.Normal, FontWeights.Normal, new SolidColorBrush(Colors.Red));
             // MsgFont starts out as the same object as DefaultFont.
             MsgFont = DefaultFont;
+            MyInitializeThis();
             // A new object is saved with an Insert; Save switches it to Update afterwards.
             MarkNew(true);
         }
@@ -486,11 +487,10 @@ namespace ValdeRix.ViewModels
 
                 string query;
                 object ownerParam = null;
-                // The condition tests App.User.Id but the parameter uses App.User.UserId.
                 if (App.User != null && App.User.Id != -1)
                 {
                     query = "Select Data From Settings Where OwnerId=?";
-                    ownerParam = App.User.UserId;
+                    ownerParam = App.User.Id;
                 }
                 else 
                     query = "Select Data From Settings Where OwnerId = -1";

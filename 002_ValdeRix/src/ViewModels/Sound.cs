@@ -75,6 +75,7 @@ namespace ValdeRix.ViewModels
     public WindowsMediaPlayer WMPlayer
     {
       get { return m_WMPlayer; }
+      set { m_WMPlayer = value; }
     }
 
     [NonSerializedAttribute]

@@ -9,7 +9,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 
 using ValdeRix.ViewModels;
-using ValdeRix.Workflow;
 
 namespace ValdeRix.Views
 {

@@ -105,7 +105,7 @@ namespace ValdeRix.Views
 			{
 				if (vm != null)
 				{
-					ValidationErrorCollection errorList =
+					var errorList =
 						Validation.GetErrors((DependencyObject)(errorArgs.OriginalSource));
 					foreach (ValidationError validationError in errorList)
 					{

@@ -1,0 +1,1 @@
+-- Work database Work.mdb (template copied by IdiomTestList, no tables: SELECT ... INTO creates ORDEM, SELECAO and the works table, no password).

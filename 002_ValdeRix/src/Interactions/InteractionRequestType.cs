@@ -1,0 +1,9 @@
+namespace ValdeRix.Interactions
+{
+    public enum InteractionRequestType
+    {
+        Dialog,
+        ShowMainTabControl,
+        HideMainWindow
+    }
+}

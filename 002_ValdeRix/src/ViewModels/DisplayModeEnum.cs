@@ -1,0 +1,8 @@
+namespace ValdeRix.ViewModels
+{
+    public enum DisplayModeEnum
+    {
+        flashing,
+        txt_full
+    }
+}

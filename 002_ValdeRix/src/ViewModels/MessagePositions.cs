@@ -1,0 +1,14 @@
+namespace ValdeRix.ViewModels
+{
+    /// <summary>
+    /// Where on the screen a message is shown.
+    /// </summary>
+    public enum MessagePositions
+    {
+        Center,
+        TopLeft,
+        TopRight,
+        BottomLeft,
+        BottomRight
+    }
+}

@@ -1,0 +1,8 @@
+namespace ValdeRix.ViewModels
+{
+    public enum MsgExibitionOrders
+    {
+        Ordered,
+        Ramdomly
+    }
+}

@@ -1,0 +1,4 @@
+namespace ValdeRix.ViewModels
+{
+    public delegate bool SimpleRuleDelegate();
+}

@@ -1,0 +1,8 @@
+namespace ValdeRix.ViewModels
+{
+    public enum SubjectType
+    {
+        SubjectTypeForeignLanguage,
+        SubjectTypeThemes
+    }
+}
