@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.OleDb;
 using System.Reflection;
-using System.Windows;
 using ValdeRix.ViewModels;
 
 namespace ValdeRix
@@ -107,11 +106,12 @@ namespace ValdeRix
         }
 
         /// <summary>
-        /// Registration files are made by the vendor, not by this program.
+        /// Registration files are made by the vendor, not by this program: it refuses, and the
+        /// caller shows the message.
         /// </summary>
         public static void GenerateRegdataFile(string customerName)
         {
-            Util.MessageBox("A geração de arquivos de registro não está disponível nesta cópia do programa.", App.AppTitle, MessageBoxButton.OK, MessageBoxImage.Information);
+            throw new LocalHandledException("A geração de arquivos de registro não está disponível nesta cópia do programa.");
         }
     }
 }

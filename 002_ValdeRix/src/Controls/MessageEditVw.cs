@@ -444,6 +444,9 @@ namespace ValdeRix.Controls
                 this.txtTitle.Drop += this.HandleDrop;
                 this.txtTitle.PreviewDragOver += this.HandleDragOver;
             }
+            this.txtPausaAntes = base.Template.FindName("txtPausaAntes", this) as TextBox;
+            this.txtPausaApos = base.Template.FindName("txtPausaApos", this) as TextBox;
+            this.txtRepeticoes = base.Template.FindName("txtRepeticoes", this) as TextBox;
             #endregion
             #region Imagem1
             this.Image1 = base.Template.FindName("Image1", this) as System.Windows.Controls.Image;
@@ -1062,9 +1065,7 @@ namespace ValdeRix.Controls
                         break;
                     #endregion
                     #region Som
-                    // "txtSnd" has no matching part in OnApplyTemplate, which looks up
-                    // "txtAdornerSnd" and "txtSound".
-                    case "txtSnd":
+                    case "txtSound":
                         if(m is Sound)
                         {
                             var d = m as Sound;
@@ -1215,7 +1216,7 @@ namespace ValdeRix.Controls
                         break;
                     #endregion
                     #region Som
-                    case "txtSnd":
+                    case "txtSound":
                         if(r is SoundResource)
                         {
                             var d = r as SoundResource;

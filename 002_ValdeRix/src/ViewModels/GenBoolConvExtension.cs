@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Windows.Data;
 using System.Windows.Markup;
 
 namespace ValdeRix.ViewModels
@@ -6,7 +8,7 @@ namespace ValdeRix.ViewModels
     /// <summary>
     /// Used to generate text based on a bool setting.
     /// </summary>
-    public class GenBoolConvExtension : MarkupExtension
+    public class GenBoolConvExtension : MarkupExtension, IValueConverter
     {
         public GenBoolConvExtension()
         {
@@ -31,6 +33,19 @@ namespace ValdeRix.ViewModels
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
             return this;
+        }
+
+        /// <summary>
+        /// OnTrue for a true value, OnFalse for anything else.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return (value is bool && (bool)value) ? OnTrue : OnFalse;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return Equals(value, OnTrue);
         }
     }
 }

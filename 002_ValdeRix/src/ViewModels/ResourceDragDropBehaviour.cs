@@ -32,7 +32,7 @@ namespace ValdeRix.ViewModels {
         /// positions and never with WPF element coordinates.
         /// </summary>
         public static readonly DependencyProperty StartPointProperty =
-            DependencyProperty.RegisterAttached("StartPoint", typeof(System.Drawing.Point), typeof(ResourceDragDropBehaviour), new UIPropertyMetadata(null));
+            DependencyProperty.RegisterAttached("StartPoint", typeof(System.Drawing.Point), typeof(ResourceDragDropBehaviour), new UIPropertyMetadata(new System.Drawing.Point(0, 0)));
 
         #endregion
 

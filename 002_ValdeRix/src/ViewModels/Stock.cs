@@ -547,6 +547,7 @@ namespace ValdeRix.ViewModels
                     dicItem.MarkDeleted(true);
 
                     FirstLetterDictionary fld = dicItem.Parent as FirstLetterDictionary;
+                    fld.Children.MoveCurrentTo(dicItem);
                     fld.DeleteCommand.Execute(dicItem);
 
                     dicItem.Parent.Children.Remove(dicItem);
