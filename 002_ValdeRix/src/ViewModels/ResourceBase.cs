@@ -194,11 +194,7 @@ namespace ValdeRix.ViewModels
                         throw new LocalHandledException("Dados inválidos para salvamento do recurso.");
                     App.ResConnection.Open();
                     cmd.CommandText = "Insert Into Resources (Type, Title, CategoryId, Data, [Key]) Values (@Type, @Title, @CategoryId, @Data, @Key)";
-                    cmd.Parameters.AddWithValue("@Type", (int)Type);
-                    cmd.Parameters.AddWithValue("@Title", Title ?? "");
-                    cmd.Parameters.AddWithValue("@CategoryId", CategoryId);
-                    cmd.Parameters.AddWithValue("@Data", Util.SerializeObject(this));
-                    cmd.Parameters.AddWithValue("@Key", Key);
+                    AddDataParameters(cmd);
                     if (cmd.ExecuteNonQuery() == 0)
                         throw new LocalHandledException("Falha na inclusão do recurso.");
                     cmd.CommandText = "Select Id From Resources Where [Key]=@Key";
@@ -219,11 +215,7 @@ namespace ValdeRix.ViewModels
                         throw new LocalHandledException("Dados inválidos para salvamento do recurso.");
                     App.ResConnection.Open();
                     cmd.CommandText = "Update Resources Set Type=@Type, Title=@Title, CategoryId=@CategoryId, Data=@Data, [Key]=@Key Where Id=@Id";
-                    cmd.Parameters.AddWithValue("@Type", (int)Type);
-                    cmd.Parameters.AddWithValue("@Title", Title ?? "");
-                    cmd.Parameters.AddWithValue("@CategoryId", CategoryId);
-                    cmd.Parameters.AddWithValue("@Data", Util.SerializeObject(this));
-                    cmd.Parameters.AddWithValue("@Key", Key);
+                    AddDataParameters(cmd);
                     cmd.Parameters.AddWithValue("@Id", Id);
                     if (cmd.ExecuteNonQuery() == 0)
                         throw new LocalHandledException("Falha na atualização do recurso.");
@@ -240,6 +232,18 @@ namespace ValdeRix.ViewModels
                 if (App.ResConnection.State == ConnectionState.Open)
                     App.ResConnection.Close();
             }
+        }
+
+        /// <summary>
+        /// The values of the columns Type, Title, CategoryId, Data and [Key], in that order.
+        /// </summary>
+        private void AddDataParameters(OleDbCommand cmd)
+        {
+            cmd.Parameters.AddWithValue("@Type", (int)Type);
+            cmd.Parameters.AddWithValue("@Title", Title ?? "");
+            cmd.Parameters.AddWithValue("@CategoryId", CategoryId);
+            cmd.Parameters.AddWithValue("@Data", Util.SerializeObject(this));
+            cmd.Parameters.AddWithValue("@Key", Key);
         }
 
         protected override void InitializeThis()
