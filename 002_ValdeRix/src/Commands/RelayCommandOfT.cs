@@ -1,46 +1,16 @@
 using System;
 using System.ComponentModel;
-using System.Windows.Input;
 
 namespace ValdeRix.Commands
 {
     /// <summary>
     /// RelayCommand whose parameter is converted to T before it reaches the delegates.
     /// </summary>
-    public class RelayCommand<T> : ICommand
+    public class RelayCommand<T> : RelayCommand
     {
-        private readonly Action<T> m_Execute;
-        private readonly Predicate<T> m_CanExecute;
-
-        public RelayCommand(Action<T> execute)
-            : this(execute, null)
-        {
-        }
-
         public RelayCommand(Action<T> execute, Predicate<T> canExecute)
+            : base(o => execute(Convert(o)), canExecute == null ? (Predicate<object>)null : o => canExecute(Convert(o)))
         {
-            if (execute == null)
-            {
-                throw new ArgumentNullException("execute");
-            }
-            m_Execute = execute;
-            m_CanExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return m_CanExecute == null || m_CanExecute(Convert(parameter));
-        }
-
-        public void Execute(object parameter)
-        {
-            m_Execute(Convert(parameter));
         }
 
         /// <summary>
