@@ -387,9 +387,9 @@ namespace ValdeRix
                     return;
                 }
 
-                // When the message list is no longer playing, the tick ends here without any
-                // report.
-                if (!App.MainModel.MessageListsExhibitor.PlayingMessageList)
+                // When neither the message lists nor a test are playing, the tick ends here
+                // without any report.
+                if (!App.MainModel.MessageListsExhibitor.PlayingMessageList && !App.MainModel.MessageListsExhibitor.PlayingMessageInTest)
                 {
                     return;
                 }

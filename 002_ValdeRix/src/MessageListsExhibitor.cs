@@ -327,9 +327,9 @@ namespace ValdeRix
 				// shows it three times.
 				Message TestMessage = Util.DeepCopy<Message>(m);
 				TestMessage.ApplyEdit();
-				TestList.AddMessage(TestMessage);
-				TestList.AddMessage(TestMessage);
-				TestList.AddMessage(TestMessage);
+				TestList.AddMessage(TestMessage, false, true);
+				TestList.AddMessage(TestMessage, false, true);
+				TestList.AddMessage(TestMessage, false, true);
 				// The end of the test list comes back here, where PlayingMessageInTest tells it
 				// apart from normal rotation.
 				TestList.EndOfMessages += EndOfMessagesHandler;

@@ -1352,7 +1352,7 @@ namespace ValdeRix.ViewModels
 			this.dt.Stop();
 			try
 			{
-				if (!App.MainModel.MessageListsExhibitor.PlayingMessageList)
+				if (!App.MainModel.MessageListsExhibitor.PlayingMessageList && !App.MainModel.MessageListsExhibitor.PlayingMessageInTest)
 				{
 					return;
 				}
