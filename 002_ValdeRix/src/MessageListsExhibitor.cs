@@ -696,7 +696,7 @@ namespace ValdeRix
 					UpdateActiveMessageList();
 				if (ActiveMessageList != null)
 				{
-					m = ((ObservableCollection<Message>)ActiveMessageList.Messages.SourceCollection)[ActiveMessageList.NextMessageIndex];
+					m = ActiveMessageList.Messages.GetItemAt(ActiveMessageList.NextMessageIndex) as Message;
 					ActiveMessageList.NextMessageIndex++;
 				}
 				else
@@ -705,7 +705,7 @@ namespace ValdeRix
 			else
 			{
 				// Unregistered copies always show the first message of the list.
-				m = ((ObservableCollection<Message>)ActiveMessageList.Messages.SourceCollection)[0];
+				m = ActiveMessageList.Messages.GetItemAt(0) as Message;
 				ActiveMessageList.NextMessageIndex = 0;
 			}
 			PlayingMessageList = true;
@@ -920,7 +920,7 @@ namespace ValdeRix
 			// empty collection also returns null.
 			if (iCount == 1)
 			{ // Única lista. Se não estiver sendo editada e tiver 1 ou mais mensagens, retorna-a.
-				ml = ((ObservableCollection<MessageList>)App.MainModel.MessageLists.SourceCollection)[0];
+				ml = App.MainModel.MessageLists.GetItemAt(0) as MessageList;
 				if (!ml.InEdition && ml.Messages.Count > 0 && VerifyIfMessageListIsActiveToday(ml))
 					NextActiveIdx = 0;
 				return NextActiveIdx;
@@ -952,7 +952,7 @@ namespace ValdeRix
 				{
 					TestingIdx = i;
 				}
-				ml = ((ObservableCollection<MessageList>)App.MainModel.MessageLists.SourceCollection)[TestingIdx];
+				ml = App.MainModel.MessageLists.GetItemAt(TestingIdx) as MessageList;
 				if (!ml.InEdition && ml.Messages.Count > 0 && VerifyIfMessageListIsActiveToday(ml))
 				{
 					NextActiveIdx = i;

@@ -47,6 +47,7 @@ namespace ValdeRix.Tests
             vm.PropertyChanged += (s, e) => { if (e.PropertyName == "InEdition" && ((ExPropertyChangedEventArgs)e).SourceProperty) inEdition.Add(vm.InEdition); };
 
             vm.BeginEdit();
+            Assert.False(vm.Clone<Edited>().InEdition);
             vm.Title = "depois";
             vm.CancelEdit();
 

@@ -869,10 +869,10 @@ namespace ValdeRix.ViewModels
                    // original at the same ordinal. A Key that is not found means a new message,
                    // which is appended.
                    m.Ordinal = msg.Ordinal;
-                   ((ObservableCollection<Message>)this.Messages.SourceCollection).Insert(m.Ordinal, m);
-                   // The copy is inserted before the original is removed, so Insert at the ordinal
-                   // index places it ahead of the original in the source collection. The sort that
-                   // follows restores order by Ordinal.
+                   ((ObservableCollection<Message>)this.Messages.SourceCollection).Insert(i, m);
+                   // The copy is inserted before the original is removed, so Insert at the
+                   // original's index places it ahead of the original in the source collection.
+                   // The sort that follows restores order by Ordinal.
                    this.Messages.Remove(msg);
                    found = true;
                    break;
@@ -2004,9 +2004,11 @@ namespace ValdeRix.ViewModels
 					ObservableCollection<Message> l = new ObservableCollection<Message>();
 					for (int i = 0; i <= messagesSource.GetUpperBound(0); i++)
 					{
+						messagesSource[i].Parent = this;
 						l.Add(messagesSource[i]);
 					}
 					this.Messages = new ListCollectionView(l);
+					this.Messages.SortDescriptions.Add(new SortDescription("Ordinal", ListSortDirection.Ascending));
 				}
 				this.m_MessageInEdition = null;
 			}
@@ -2031,9 +2033,11 @@ namespace ValdeRix.ViewModels
 				ObservableCollection<Message> l = new ObservableCollection<Message>();
 				for (int i = 0; i <= messagesSource.GetUpperBound(0); i++)
 				{
+                    messagesSource[i].Parent = this;
                     l.Add(messagesSource[i]);
 				}
 				this.Messages = new ListCollectionView(l);
+				this.Messages.SortDescriptions.Add(new SortDescription("Ordinal", ListSortDirection.Ascending));
                 // The rebuilt view needs its handlers attached again, because the old view's
                 // subscriptions do not carry over.
                 this.Messages.CurrentChanged += this.OnCurrentChanged;

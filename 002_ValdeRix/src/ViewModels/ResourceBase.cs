@@ -38,6 +38,7 @@ namespace ValdeRix.ViewModels
         public ResourceBase(ResourceBase _parent, bool lazyLoadChildren)
         {
             m_Parent = _parent;
+            m_Key = Guid.NewGuid().ToString().Replace("-", "").Trim();
             if (lazyLoadChildren)
             {
                 ChildrenSource.Add(DummyChild);
@@ -119,14 +120,7 @@ namespace ValdeRix.ViewModels
 
         public string Key
         {
-            get
-            {
-                if (m_Key == null)
-                {
-                    m_Key = Guid.NewGuid().ToString().Replace("-", "").Trim();
-                }
-                return m_Key;
-            }
+            get { return m_Key; }
             set
             {
                 if (m_Key != value)

@@ -27,7 +27,9 @@ namespace ValdeRix.ViewModels
         private bool isDirty;
         private bool isDeleted;
         private bool isChildChanged;
+        [NonSerialized]
         private bool m_InEdition;
+        [NonSerialized]
         private byte[] m_EditSnapshot;
         private ModalityType m_Modality;
 
@@ -271,7 +273,7 @@ namespace ValdeRix.ViewModels
                 {
                     foreach (FieldInfo fi in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (!fi.IsNotSerialized && fi.Name != "m_EditSnapshot" && fi.Name != "m_InEdition")
+                        if (!fi.IsNotSerialized)
                         {
                             fi.SetValue(this, fi.GetValue(snapshot));
                         }

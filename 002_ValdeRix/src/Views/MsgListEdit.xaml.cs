@@ -257,7 +257,7 @@ namespace ValdeRix.Views
             MessageList ml = this.DataContext as MessageList;
             if (ml != null)
             {
-                if (ml.IsDirty)
+                if (ml.IsDirty || ml.IsChildChanged)
                 {
                     if (ml.IsAuthorData && ((IAuthorData)ml).AuthorId != ((IAuthorData)Settings.Instance).AuthorId)
                     {
