@@ -715,7 +715,25 @@ namespace ValdeRix.ViewModels
 		{
 			try
 			{
+				if (App.UserPassword != null)
+				{
+					string pwd = App.MainModel.AskForProtectionPassword();
+					if (pwd.Trim().Length == 0)
+						return;
+					if (pwd != App.UserPassword.Password)
+					{
+						Util.MessageBox("Senha informada incorreta.", App.StdMsgBoxTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.Cancel, MessageBoxOptions.None);
+						return;
+					}
+				}
 				GenericInteractionNotification.Raise(new GenericInteractionRequestEventArgs(new ClearErrorsInExercises((ErrorType)args), ModalityType.Global, "", InteractionRequestType.Dialog));
+				// The review messages are read again, so the cleared words stop being shown.
+				this.MessageListsExhibitor.StopPlayingLists(false);
+				this.MessageListsExhibitor.ErrorsMessages = null;
+				if (!this.MessageListsExhibitor.ExhibitionStoppedByUser)
+				{
+					this.MessageListsExhibitor.PlayLists();
+				}
 			}
 			catch (Exception exc)
 			{
@@ -1154,8 +1172,7 @@ namespace ValdeRix.ViewModels
 						throw new LocalHandledException("Erro no salvamento da programação.");
 					}
 
-					qry = "Select Id From MessageLists Where [Key]=@Key";
-					oCommand.CommandText = qry;
+					oCommand.CommandText = "Select Id From MessageLists Where [Key]=@Key";
 					oCommand.Parameters.Clear();
 					oCommand.Parameters.AddWithValue("@Key", item.Key);
 					oRS = oCommand.ExecuteReader();

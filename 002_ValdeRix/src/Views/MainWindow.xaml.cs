@@ -168,6 +168,7 @@ namespace ValdeRix.Views
                     return;
 
                 errorField = errorBindingExpression.DataItem.ToString();
+                vm = errorBindingExpression.DataItem as ViewModelBase ?? vm;
                 string friendlyFieldName = errorBindingExpression.ParentBinding.Path.Path;
                 friendlyFieldName = vm.GetPropertyFriendlyName(friendlyFieldName);
 
