@@ -177,6 +177,7 @@ namespace WraperDeCom
         }
 
         public delegate void GetModalShownEventHandler(ref int ModalShown);
+        [NonSerialized]
         private GetModalShownEventHandler GetModalShownEvent;
         public event GetModalShownEventHandler GetModalShown
         {
@@ -1250,7 +1251,7 @@ namespace WraperDeCom
                     ErrNo = 10185;
                     LastStart = withBlock.LastStart;
                     ErrNo = 10190;
-                    LastFinish = withBlock.LastFinish;
+                    m_LastFinish = withBlock.LastFinish;
                     ErrNo = 10195;
                     Password = withBlock.Password;
                     ErrNo = 10200;

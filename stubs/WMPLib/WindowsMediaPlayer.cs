@@ -82,8 +82,9 @@ namespace WMPLib
             Call(Get(player, "controls"), "stop");
         }
 
-        // A poll can miss the short media-ended state, so a playing media that turns up stopped or
-        // ready without stop() having been called is reported as ended.
+        // A poll can miss the short media-ended and playing states, so a media seen busy (playing,
+        // buffering, waiting or transitioning) that turns up stopped or ready without stop() having
+        // been called is reported as ended.
         private void Poll(object sender, EventArgs e)
         {
             int state;
@@ -115,7 +116,8 @@ namespace WMPLib
             {
                 return;
             }
-            playing |= state == (int)WMPPlayState.wmppsPlaying;
+            playing |= state == (int)WMPPlayState.wmppsPlaying || state == (int)WMPPlayState.wmppsBuffering
+                || state == (int)WMPPlayState.wmppsWaiting || state == (int)WMPPlayState.wmppsTransitioning;
             if (state == (int)WMPPlayState.wmppsMediaEnded
                 || (playing && (state == (int)WMPPlayState.wmppsStopped || state == (int)WMPPlayState.wmppsReady)))
             {

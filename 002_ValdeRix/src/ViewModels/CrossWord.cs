@@ -74,11 +74,6 @@ namespace ValdeRix.ViewModels
             }
         }
 
-        public int MaxSize
-        {
-            get { return this.m_MaxSize; }
-        }
-
         public int Columns
         {
             get { return this.m_Columns; }
@@ -178,7 +173,7 @@ namespace ValdeRix.ViewModels
         /// takes the placement crossing the most placed words (then the one that keeps the grid
         /// smallest), perpendicular to the word it crosses and sharing its letter there, where it
         /// overlaps no different letter, touches no other word side by side or end to end, and
-        /// keeps the grid within MaxSize. Candidates that found no place get a second pass;
+        /// keeps the grid within the maximum size. Candidates that found no place get a second pass;
         /// those that still don't fit, are not made of letters, or repeat a placed word are
         /// dropped. Then the grid is cut to the cells used and the word starts are numbered row by
         /// row.
@@ -375,7 +370,7 @@ namespace ValdeRix.ViewModels
         /// after its end are free; every occupied cell on its way holds the same letter and
         /// belongs to no word of the same orientation (that cell is a crossing); every free cell
         /// on its way has free neighbours on both sides across the word; and the grid stays
-        /// within MaxSize. Also gives the number of crossings and the area of the grid after
+        /// within the maximum size. Also gives the number of crossings and the area of the grid after
         /// placing.
         /// </summary>
         private bool CanPlace(string word, int x, int y, CrossWordOrientation orientation, out int crossings, out long area)

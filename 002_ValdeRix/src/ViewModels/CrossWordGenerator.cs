@@ -25,24 +25,22 @@ namespace ValdeRix.ViewModels
         public const int GridSize = 15;
         const int CandidateCount = 80;
 
-        private CrowssWordType m_Type;
         private ObservableCollection<SubjectPair> m_SubjectPairs;
         private ListCollectionView subjects;
         private bool m_SubjectsLoaded;
         private RelayCommand commandGenerate;
         private RelayCommand commandCheck;
         private CrossWord m_CrossWord;
-        private SubjectPair m_CrossWordPair;
         private int m_IdII;
         private string m_Result = "";
 
         /// <summary>
         /// Subjects sorts by Subject1, then Subject2, and is read from the database on first use.
+        /// Only crosswords of language pairs are made, the type the program passes.
         /// </summary>
         public CrossWordGenerator(CrowssWordType type)
             : base()
         {
-            this.m_Type = type;
             this.commandGenerate = new RelayCommand(this.CommandGenerate_Executed);
             this.commandCheck = new RelayCommand(this.CommandCheck_Executed, this.CanExecute_CommandCheck);
             this.m_SubjectPairs = new ObservableCollection<SubjectPair>();
@@ -53,29 +51,14 @@ namespace ValdeRix.ViewModels
 
         #region Propriedades Bindables
 
-        public CrowssWordType Type
-        {
-            get { return this.m_Type; }
-        }
-
         public string TextoEscolha
         {
-            get
-            {
-                if (this.m_Type == CrowssWordType.Languages)
-                {
-                    return "_Escolha o par de idiomas para a cruzada:";
-                }
-                else
-                {
-                    return "_Escolha o tema para a cruzada:";
-                }
-            }
+            get { return "_Escolha o par de idiomas para a cruzada:"; }
         }
 
         /// <summary>
-        /// The vocabularies (ii pairs, each with its table vv{IdL}_{IdR}): for Languages both sides
-        /// are translation languages, for Themas the left side is a theme. Loaded once.
+        /// The vocabularies (ii pairs, each with its table vv{IdL}_{IdR}) whose both sides are
+        /// translation languages. Loaded once.
         /// </summary>
         public ListCollectionView Subjects
         {
@@ -88,21 +71,10 @@ namespace ValdeRix.ViewModels
                     App.ResConnection.Open();
                     try
                     {
-                        string texto;
-                        if (this.m_Type == CrowssWordType.Languages)
-                        {
-                            texto = "Select L1.IdL1, L1.Language1,L2.IdL2, L2.Language2 From " +
-                                    "(Select i.Id, K.Id As IdL1, K.dd As Language1 From KKK as K, ii as i Where K.IsTranslation=True And K.Id = i.IdL) As L1," +
-                                    " (Select i.Id,K.Id As IdL2, K.dd As Language2 From KKK as K, ii as i Where K.IsTranslation=True And K.Id = i.IdR) As L2 " +
-                                    "Where L1.Id = L2.Id";
-                        }
-                        else
-                        {
-                            texto = "Select L1.IdL1, L1.Language1,L2.IdL2, L2.Language2 From " +
-                                    "(Select i.Id, K.Id As IdL1, K.dd As Language1 From KKK as K, ii as i Where K.IsTranslation=False And K.Id = i.IdL) As L1," +
-                                    " (Select i.Id,K.Id As IdL2, K.dd As Language2 From KKK as K, ii as i Where K.IsTranslation=True And K.Id = i.IdR) As L2 " +
-                                    "Where L1.Id = L2.Id";
-                        }
+                        string texto = "Select L1.IdL1, L1.Language1,L2.IdL2, L2.Language2 From " +
+                                "(Select i.Id, K.Id As IdL1, K.dd As Language1 From KKK as K, ii as i Where K.IsTranslation=True And K.Id = i.IdL) As L1," +
+                                " (Select i.Id,K.Id As IdL2, K.dd As Language2 From KKK as K, ii as i Where K.IsTranslation=True And K.Id = i.IdR) As L2 " +
+                                "Where L1.Id = L2.Id";
                         reader = Util.GetResDataReader(texto, null);
                         while (reader.Read())
                         {
@@ -149,14 +121,6 @@ namespace ValdeRix.ViewModels
                     this.OnPropertyChanged("CrossWord");
                 }
             }
-        }
-
-        /// <summary>
-        /// The vocabulary the shown crossword was drawn from.
-        /// </summary>
-        public SubjectPair CrossWordPair
-        {
-            get { return this.m_CrossWordPair; }
         }
 
         /// <summary>
@@ -259,7 +223,6 @@ namespace ValdeRix.ViewModels
         public void OnWindowClosing(Window w)
         {
             this.CrossWord = null;
-            this.m_CrossWordPair = null;
         }
 
         #endregion
@@ -274,7 +237,7 @@ namespace ValdeRix.ViewModels
             SubjectPair subjectPair = this.Subjects.CurrentItem as SubjectPair;
             if (subjectPair == null)
             {
-                Util.MessageBox(this.m_Type == CrowssWordType.Languages ? "Selecione o par de idiomas para a cruzada." : "Selecione o tema para a cruzada.",
+                Util.MessageBox("Selecione o par de idiomas para a cruzada.",
                     App.AppTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.Cancel, MessageBoxOptions.None);
                 return;
             }
@@ -348,7 +311,6 @@ namespace ValdeRix.ViewModels
                 throw new LocalHandledException("Não há palavras suficientes neste vocabulário para montar uma cruzada.");
             }
             this.m_IdII = idII;
-            this.m_CrossWordPair = subjectPair;
             this.Result = "";
             this.CrossWord = crossWord;
             // CommandCheck becomes available now.

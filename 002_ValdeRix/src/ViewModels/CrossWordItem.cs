@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Text;
 using System.Windows.Data;
 
 namespace ValdeRix.ViewModels
@@ -176,22 +175,6 @@ namespace ValdeRix.ViewModels
                     this.m_IsRight = value;
                     this.OnPropertyChanged("IsRight");
                 }
-            }
-        }
-
-        /// <summary>
-        /// The letters typed so far, a blank for each empty cell.
-        /// </summary>
-        public string TypedWord
-        {
-            get
-            {
-                StringBuilder sb = new StringBuilder(this.m_Chars.Count);
-                foreach (CrossWordChar c in this.m_Chars)
-                {
-                    sb.Append(c.Letter.Length > 0 ? c.Letter : " ");
-                }
-                return sb.ToString();
             }
         }
 
