@@ -970,7 +970,6 @@ namespace ValdeRix.Controls
                 (ct.DataContext as Sound).PlaySoundReversed = d.PlaySoundReversed;
                 (ct.DataContext as Sound).TimesToReplay = d.TimesToReplay;
                 (ct.DataContext as Sound).Title = d.Title;
-                (ct.DataContext as Sound).Key = d.Key;
             }
             else if(ct.DataContext is CompositeMessage)
             {
