@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -681,11 +682,13 @@ namespace WraperDeCom
                 FileStream fs;
                 var bfrm = new BinaryFormatter();
                 ErrNo = 10050;
-                fs = new FileStream(m_Filename, FileMode.Create);
-                ErrNo = 10055;
-                bfrm.Serialize(fs, this);
-                ErrNo = 10060;
-                fs.Close();
+                using (fs = new FileStream(m_Filename, FileMode.Create))
+                {
+                    ErrNo = 10055;
+                    bfrm.Serialize(fs, this);
+                    ErrNo = 10060;
+                    fs.Close();
+                }
                 ErrNo = 10065;
                 Filename = m_Filename;
                 ErrNo = 10070;
@@ -762,11 +765,13 @@ namespace WraperDeCom
                     FileStream fs;
                     var bfrm = new BinaryFormatter();
                     ErrNo = 10065;
-                    fs = new FileStream(strFileName, FileMode.Create);
-                    ErrNo = 10070;
-                    bfrm.Serialize(fs, this);
-                    ErrNo = 10075;
-                    fs.Close();
+                    using (fs = new FileStream(strFileName, FileMode.Create))
+                    {
+                        ErrNo = 10070;
+                        bfrm.Serialize(fs, this);
+                        ErrNo = 10075;
+                        fs.Close();
+                    }
                     ErrNo = 10080;
                     Filename = strFileName;
                     ErrNo = 10085;
@@ -1172,6 +1177,7 @@ namespace WraperDeCom
                 ErrNo = 10010;
                 var fs = new MemoryStream(bytes);
                 var bfrm = new BinaryFormatter();
+                bfrm.Binder = new StiBinder();
                 ErrNo = 10015;
 
                 ErrNo = 10020;
@@ -1328,6 +1334,28 @@ namespace WraperDeCom
                 indiceMensagem++;
                 if (indiceMensagem > mCol.Count)
                     indiceMensagem = 1L;
+            }
+        }
+
+        /// <summary>
+        /// Binds only the types that a .sti image holds: the messages, their font, the Collection
+        /// that files them with its culture data, the timer's init flag and plain values. Any
+        /// other type in the file is refused.
+        /// </summary>
+        private sealed class StiBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (var allowed in new[] { typeof(CMessages), typeof(CMessage), typeof(LogFontNET), typeof(Microsoft.VisualBasic.Collection), typeof(Microsoft.VisualBasic.CompilerServices.StaticLocalInitFlag) })
+                {
+                    if (typeName == allowed.FullName)
+                        return allowed;
+                }
+                var type = Type.GetType(typeName + ", " + assemblyName);
+                var element = type != null && type.IsArray ? type.GetElementType() : type;
+                if (element != null && element.Assembly == typeof(object).Assembly && (element.IsPrimitive || element == typeof(string) || element == typeof(object) || element == typeof(DateTime) || element == typeof(TimeSpan) || element == typeof(Guid) || element.Namespace == "System.Globalization"))
+                    return type;
+                throw new SerializationException("Tipo não permitido em arquivo de mensagens: " + typeName);
             }
         }
     }

@@ -669,6 +669,7 @@ namespace ValdeRix
                 {
                     Util.ShowEventHandlerError(ex, MethodBase.GetCurrentMethod());
                     Application.Current.Shutdown();
+                    return;
                 }
                 finally
                 {
@@ -716,6 +717,7 @@ namespace ValdeRix
                 {
                     Util.ShowEventHandlerError(ex, MethodBase.GetCurrentMethod());
                     Application.Current.Shutdown();
+                    return;
                 }
                 finally
                 {
@@ -911,7 +913,7 @@ namespace ValdeRix
             {
                 OleDbConnection con = ResConnection;
                 con.Open();
-                OleDbDataAdapter adapter = new OleDbDataAdapter("Select Id, dd, dd2 From " + tabela, con);
+                OleDbDataAdapter adapter = new OleDbDataAdapter("Select Id, vv, dd, dd2, [key] From " + tabela, con);
                 OleDbCommand mycomm = new OleDbCommand("UPDATE " + tabela + " SET dd=@dd,dd2=@dd2 WHERE Id=@Id", con);
                 mycomm.CommandType = CommandType.Text;
 
@@ -1317,11 +1319,12 @@ namespace ValdeRix
                             rdl.Close();
                             break;
                         }
-                        if (rdl.GetString(1) == null || rdr.GetString(1) == null)
+                        if (rdl.IsDBNull(1) || rdr.IsDBNull(1))
                         {
                             Util.MessageBox("Erro de valor nulo em " + tabnamel + " ou " + tabnamer, "Lorsavan ValdeRix 4.0");
                             rdr.Close();
                             rdl.Close();
+                            break;
                         }
                         else if (rdl.GetString(1) != rdr.GetString(1))
                         {
@@ -1482,7 +1485,7 @@ namespace ValdeRix
                             bannersStream.Write(buffer, 0, bytesRead);
                             bytesRead = reader.ReadElementContentAsBase64(buffer, 0, bytesRead);
                         }
-                        buffer = bannersStream.GetBuffer();
+                        buffer = bannersStream.ToArray();
                         BannersData = buffer;
                     }
                 }

@@ -238,9 +238,10 @@ namespace ValdeRix
                         int readCount = 0;
                         byte[] xbuffer = new byte[MAX_BUFFER];
                         readCount = gStream.Read(xbuffer, 0, MAX_BUFFER);
-                        if (readCount > 0)
+                        while (readCount > 0)
                         {
                             ms.Write(xbuffer, 0, readCount);
+                            readCount = gStream.Read(xbuffer, 0, MAX_BUFFER);
                         }
                         return ms.ToArray();
                     }
@@ -538,7 +539,7 @@ namespace ValdeRix
 
         private static void OnListBoxItemSelected(object sender, RoutedEventArgs e)
         {
-            ((ListViewItem)sender).BringIntoView();
+            ((ListBoxItem)sender).BringIntoView();
             ListView ls = Util.FindAncestor<ListView>(sender);
             if (ls != null)
             {
@@ -1194,7 +1195,7 @@ namespace ValdeRix
             BinaryFormatter bf = new BinaryFormatter();
             MemoryStream ms = new MemoryStream();
             bf.Serialize(ms, obj);
-            return ms.GetBuffer();
+            return ms.ToArray();
         }
 
         public static object ObjectFromXmlBytes(byte[] bytes, Type t)
@@ -1229,7 +1230,8 @@ namespace ValdeRix
                 }
                 else
                     s.Serialize(sw, objToXml);
-                return ms.GetBuffer();
+                sw.Flush();
+                return ms.ToArray();
             }
             catch (Exception ex)
             {

@@ -62,6 +62,7 @@ namespace ValdeRix.Tests
             var test = new IdiomTest(1, "Take it easy", "Vá com calma", "easy", 2);
 
             Assert.Equal("take it ____", test.MaskedExpression);
+            Assert.Equal("____ it easy, don't overtake", new IdiomTest(2, "Take it easy, don't overtake", "", "take", 3).MaskedExpression);
             test.UserAnswer = " EASY ";
             test.ShowResults = true;
             Assert.Equal("easy (acertou)", test.ResultString);

@@ -3,6 +3,7 @@ using System;
 namespace ValdeRix.ViewModels {
     using System;
     using System.Text;
+    using System.Text.RegularExpressions;
     using ValdeRix.ViewModels;
 
     using ValdeRix.Commands;
@@ -64,10 +65,10 @@ namespace ValdeRix.ViewModels {
         /// Expressão com palavra assinalada (sendo removida para ser prenchida).
         /// </summary>
         public string MaskedExpression {
-            // Lowercases the expression and replaces every occurrence of the answer with
-            // underscores of the same length; "Take it easy" with answer "easy" gives "take it
-            // ____". The result is always fully lowercase.
-            get { return originalExpression.ToLower().Replace(Answer.ToLower(), "".PadLeft(AnswerLength, '_')); }
+            // Lowercases the expression and replaces every occurrence of the answer as a whole
+            // word with underscores of the same length; "Take it easy" with answer "easy" gives
+            // "take it ____". The result is always fully lowercase.
+            get { return Regex.Replace(originalExpression.ToLower(), @"(?<!\w)" + Regex.Escape(Answer.ToLower()) + @"(?!\w)", "".PadLeft(AnswerLength, '_')); }
         }
 
         /// <summary>

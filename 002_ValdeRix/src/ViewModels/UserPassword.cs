@@ -156,7 +156,7 @@ namespace ValdeRix.ViewModels
         if (IsValid)
         {
           password = newPassword;
-          oldPassword = password;
+          oldPassword = "";
           Save();
           CloseNotification.Raise(null);
         }
@@ -301,6 +301,7 @@ namespace ValdeRix.ViewModels
         if (buffer != null)
         {
           userPassword = Util.DesserializeObject<UserPassword>(buffer);
+          userPassword.oldPassword = "";
           userPassword.MarkNew(false);
           userPassword.MarkDirty(false);
         }

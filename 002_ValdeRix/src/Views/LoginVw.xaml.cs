@@ -181,7 +181,7 @@ namespace ValdeRix.Views
                 UserId.Focus();
                 return;
             }
-            if (tmpUser.Password.ToUpper() != UserPsw.Text.Trim().ToUpper())
+            if (tmpUser.Password != UserPsw.Text)
             {
                 WrongUserInfo.Visibility = Visibility.Collapsed;
                 WrongPswInfo.Visibility = Visibility.Visible;
