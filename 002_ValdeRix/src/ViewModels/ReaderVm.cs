@@ -740,11 +740,11 @@ namespace ValdeRix.ViewModels
                     string sTemp = Regex.Replace(LoadedText, @"\s+([\.\?!:\-;\),\]\}]|\.{3})", (m) => { return m.Value.Trim(); });
                     // Removes whitespace after opening brackets and a dash, so "( word" becomes
                     // "(word".
-                    sTemp = Regex.Replace(sTemp, @"[\(\[\{\-\]]\s+", (m) => { return m.Value.Trim(); });
+                    sTemp = Regex.Replace(sTemp, @"[\(\[\{\-]\s+", (m) => { return m.Value.Trim(); });
                     // Inserts a space after punctuation that is directly followed by a non-space
-                    // character. For example "a,b" becomes "a, b", so each side becomes its own
+                    // character other than a dot, so an ellipsis stays whole. For example "a,b" becomes "a, b", so each side becomes its own
                     // word match.
-                    LoadedText = Regex.Replace(sTemp, @"([\.\?\!\:;—§,]|\.{3})\S", (m) =>
+                    LoadedText = Regex.Replace(sTemp, @"([\.\?\!\:;—§,]|\.{3})[^\s\.]", (m) =>
                     {
 
                         string value = m.Value.Trim();
@@ -999,8 +999,8 @@ namespace ValdeRix.ViewModels
         }
 
         /// <summary>
-        /// Whatever the dialog returns is applied, even when the dialog is cancelled; in that case
-        /// ColorDialog reports its current colour.
+        /// The chosen colour is applied only when the dialog is confirmed; a cancel keeps the
+        /// current background.
         /// </summary>
         private void CommandBackground_Executed(object args)
         {
@@ -1008,7 +1008,7 @@ namespace ValdeRix.ViewModels
             {
                 System.Windows.Forms.ColorDialog cd = new System.Windows.Forms.ColorDialog();
 
-                cd.ShowDialog();
+                if (cd.ShowDialog() != System.Windows.Forms.DialogResult.OK) { return; }
 
                 var color = cd.Color;
 
