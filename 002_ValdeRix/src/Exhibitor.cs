@@ -25,6 +25,10 @@ namespace ValdeRix
         private WaveStream m_AudioStream;
         private WaveFormat m_Format;
 
+        // Held by Filler on the player's buffer thread while it reads the stream, and by
+        // StopPlayingSound while it closes it.
+        private object m_SoundLock = new object();
+
         private bool NeedsUpdateMsgDuration;
         private TimeSpan MsgDurationTimeSpan;
         private TimeSpan ErrorMsgDurationTimeSpan;
@@ -523,7 +527,7 @@ namespace ValdeRix
             }
             else
             {
-                if (SoundReplayCounter > msg.TimesToReplay)
+                if (SoundReplayCounter > 0)
                 {
                     Exhibition = ExhibitionType.None;
                     MessageShown(new MessageShownEventArgs(Message, "", false));
@@ -684,6 +688,7 @@ namespace ValdeRix
                     // end.
                     if (EndCommonExhibition)
                     {
+                        Exhibition = ExhibitionType.None;
                         MessageShown(new MessageShownEventArgs(Message, "", false));
                     }
                 }
@@ -710,25 +715,28 @@ namespace ValdeRix
                     {
                         if (msg.SoundIsMp3 == false && msg.SoundPlayer != null)
                         {
-                            // The player is detached from the message and its stream is closed
-                            // before the player is disposed. With no stream, Filler writes silence
-                            // for any buffer still requested.
+                            // The player is detached from the message and disposed before its
+                            // stream is closed. The player does not wait for its buffer thread, so
+                            // the stream is closed under the lock Filler reads it under.
                             WaveOutPlayer player = msg.SoundPlayer;
                             msg.SoundPlayer = null;
-                            if (msg.AudioStream != null)
-                            {
-                                try
-                                {
-                                    msg.AudioStream.Close();
-                                }
-                                finally
-                                {
-                                    msg.AudioStream = null;
-                                }
-                            }
                             if (player != null)
                             {
                                 player.Dispose();
+                            }
+                            lock (m_SoundLock)
+                            {
+                                if (msg.AudioStream != null)
+                                {
+                                    try
+                                    {
+                                        msg.AudioStream.Close();
+                                    }
+                                    finally
+                                    {
+                                        msg.AudioStream = null;
+                                    }
+                                }
                             }
                         }
                         else if (msg.WMPlayer != null)
@@ -838,30 +846,33 @@ namespace ValdeRix
             byte[] buff = new byte[size];
             ISoundPlayer msg = (Message as ISoundPlayer);
 
-            if (msg.AudioStream != null)
+            lock (m_SoundLock)
             {
-                int readed = 0;
-                // The loop fills the whole buffer unless the stream runs short. A short read marks
-                // playback as finished and rewinds the stream for the next repetition. Any
-                // unfilled tail stays zero, because the array is new.
-                while (readed < size)
+                if (msg.AudioStream != null)
                 {
-                    int goal = size - readed;
-                    int rd = msg.AudioStream.Read(buff, readed, goal);
-                    if (rd < goal)
+                    int readed = 0;
+                    // The loop fills the whole buffer unless the stream runs short. A short read
+                    // marks playback as finished and rewinds the stream for the next repetition.
+                    // Any unfilled tail stays zero, because the array is new.
+                    while (readed < size)
                     {
-                        finished = true;
-                        msg.AudioStream.Position = 0;
-                        break;
+                        int goal = size - readed;
+                        int rd = msg.AudioStream.Read(buff, readed, goal);
+                        if (rd < goal)
+                        {
+                            finished = true;
+                            msg.AudioStream.Position = 0;
+                            break;
+                        }
+                        readed += rd;
                     }
-                    readed += rd;
                 }
-            }
-            else
-            {
-                for (int i = 0; i < buff.Length; i++)
+                else
                 {
-                    buff[i] = 0;
+                    for (int i = 0; i < buff.Length; i++)
+                    {
+                        buff[i] = 0;
+                    }
                 }
             }
             // Exactly size bytes are always copied to the native buffer, whether audio or silence.

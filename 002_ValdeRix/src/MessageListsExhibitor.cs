@@ -496,11 +496,11 @@ namespace ValdeRix
 
 				if (ActiveMessageList != null)
 				{
-					// A list under edition is dropped instead of being advanced, and the next call
-					// picks afresh.
+					// A list under edition is dropped, and another list is picked in its place.
 					if (ActiveMessageList.InEdition)
 					{
 						ActiveMessageList = null;
+						UpdateActiveMessageList();
 					}
 					else
 					{
