@@ -880,11 +880,12 @@ namespace ValdeRix.Controls
 
         /// <summary>
         /// Marking drag-over as handled keeps text boxes from taking over the drop with their own
-        /// text drag-and-drop.
+        /// text drag-and-drop. The drag-enter checks run again, so rejected data stays rejected.
         /// </summary>
         private void HandleDragOver(object sender, DragEventArgs e)
         {
             e.Handled = true;
+            this.HandleDragEnter(sender, e);
         }
 
         private void HandleDrop(object sender, DragEventArgs e)

@@ -35,12 +35,11 @@ namespace ValdeRix.ViewModels
 
             System.Windows.FrameworkElement element = depObj as System.Windows.FrameworkElement;
 
-            // On false the handler is detached; with no DataContext it first runs once with
-            // default args, whose null NewValue clears the element's bindings.
+            // On false the handler is detached; it first runs once with default args, whose null
+            // NewValue clears the element's bindings.
             if (!((bool)e.NewValue))
             {
-                if (element.DataContext == null)
-                    CBOnDataContextChanged(element, default(System.Windows.DependencyPropertyChangedEventArgs));
+                CBOnDataContextChanged(element, default(System.Windows.DependencyPropertyChangedEventArgs));
                 element.DataContextChanged -= CBOnDataContextChanged;
                 return;
             }
@@ -48,7 +47,8 @@ namespace ValdeRix.ViewModels
             // Turning it on applies the bindings of an already-present DataContext at once, since
             // DataContextChanged only fires on later changes.
             if (element.DataContext != null)
-                CBOnDataContextChanged(element, default(System.Windows.DependencyPropertyChangedEventArgs));
+                CBOnDataContextChanged(element, new System.Windows.DependencyPropertyChangedEventArgs(
+                    System.Windows.FrameworkElement.DataContextProperty, null, element.DataContext));
             element.DataContextChanged += new System.Windows.DependencyPropertyChangedEventHandler(CBOnDataContextChanged);
         }
 

@@ -203,9 +203,11 @@ namespace ValdeRix.ViewModels
                     }
                     else if (filename.ToLower().EndsWith(".wav") || filename.ToLower().EndsWith(".wave"))
                     {
-                        FileStream fs = File.OpenRead(filename);
-                        bytes = new byte[fs.Length];
-                        fs.Read(bytes, 0, (int)fs.Length);
+                        using (FileStream fs = File.OpenRead(filename))
+                        {
+                            bytes = new byte[fs.Length];
+                            fs.Read(bytes, 0, (int)fs.Length);
+                        }
                     }
                     //Testa se é processável
                     WaveStream audioStream;
@@ -232,9 +234,11 @@ namespace ValdeRix.ViewModels
                     // Mp3 is kept as raw bytes and copied to a temp file, which the media player
                     // path plays from TempSoundFilename.
                     msg.SoundIsMp3 = true;
-                    FileStream fs = File.OpenRead(filename);
-                    bytes = new byte[fs.Length];
-                    fs.Read(bytes, 0, (int)fs.Length);
+                    using (FileStream fs = File.OpenRead(filename))
+                    {
+                        bytes = new byte[fs.Length];
+                        fs.Read(bytes, 0, (int)fs.Length);
+                    }
                     msg.TempSoundFilename = Util.SaveDataInTempFile(bytes, "mp3");
                 }
 

@@ -39,6 +39,8 @@ namespace ValdeRix.ViewModels {
 
             if (_sel == null) return;
             if (e.NewValue != null) {
+                // Removed first so a rebound or re-set command leaves a single subscription.
+                _sel.SelectionChanged -= SelectionChangedEventHandler;
                 _sel.SelectionChanged += SelectionChangedEventHandler;
             }
             else {

@@ -36,15 +36,14 @@ namespace ValdeRix.ViewModels {
             // Add load/unload handlers to restore and store the slider value
             var _ctl = depObj as Slider;
             if (_ctl == null) return;
-            // Loaded and Unloaded each unsubscribe themselves, so a slider that is loaded again
-            // after being unloaded no longer restores or saves its value.
+            // Loaded and Unloaded stay subscribed, so a slider that is loaded again after being
+            // unloaded restores and saves its value each time.
             _ctl.Loaded += Slider_Loaded;
             _ctl.Unloaded += Slider_Unloaded;
         }
 
         static void Slider_Loaded(Object sender, RoutedEventArgs e) {
             var _sld = sender as Slider;
-            _sld.Loaded -= Slider_Loaded;
             _sld.ValueChanged += Slider_ValueChanged;
             // The stored value is keyed by the DataContext's type name, so every panel showing the
             // same resource type shares one zoom. A null DataContext throws here.
@@ -59,9 +58,9 @@ namespace ValdeRix.ViewModels {
         static void Slider_ValueChanged(Object sender, RoutedPropertyChangedEventArgs<double> e) {
             var sld = ((Slider)sender);
             var grid = sld.GetValue(SliderResizeBehaviour.SliderBehaviourProperty) as Grid;
-            // A hidden grid is not rescaled, so it keeps its old transform until the slider
-            // changes again while the grid is visible.
-            if (grid.IsVisible) {
+            // A hidden grid is rescaled too, so it shows the current scale once it becomes
+            // visible.
+            if (grid != null) {
                 // A value of 100 gives a scale of 1.0, and 150 gives 1.5.
                 var tr = new System.Windows.Media.ScaleTransform(e.NewValue/100, e.NewValue/100);
                 grid.LayoutTransform = tr;
@@ -70,7 +69,6 @@ namespace ValdeRix.ViewModels {
 
         static void Slider_Unloaded(Object sender, RoutedEventArgs e) {
             var _sld = sender as Slider;
-            _sld.Unloaded -= Slider_Unloaded;
             _sld.ValueChanged -= Slider_ValueChanged;
             string typeName = _sld.DataContext.GetType().Name;
             if (Settings.Instance.ResizeSliderValues.ContainsKey(typeName)) {

@@ -54,10 +54,8 @@ namespace ValdeRix.ViewModels {
         }
 
         static void Splitter_MouseLeave(Object sender, MouseEventArgs e) {
-            // Leaving sets the cursor to Arrow instead of clearing OverrideCursor to null, so
-            // after this the Arrow cursor overrides every element's own cursor until
-            // OverrideCursor is set again.
-            Mouse.OverrideCursor = Cursors.Arrow;
+            // Leaving clears OverrideCursor to null, so every element shows its own cursor again.
+            Mouse.OverrideCursor = null;
         }
         #endregion
     }

@@ -59,6 +59,11 @@ namespace ValdeRix.Views
             ValidationErrorEventArgs objValidationError = (ValidationErrorEventArgs)e;
 
             ViewModelBase objViewModelEntity = this.DataContext as ViewModelBase;
+            // Without a view model there is nowhere to record the error.
+            if (objViewModelEntity == null)
+            {
+                return;
+            }
 
             BindingExpression objBindingExpression = (BindingExpression)objValidationError.Error.BindingInError;
             string strEntityIndentify = objBindingExpression.DataItem.ToString();

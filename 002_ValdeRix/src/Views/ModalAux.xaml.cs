@@ -49,13 +49,13 @@ namespace ValdeRix.Views
         /// <param name="e">Argumentos del evento.</param>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // Queued so the Loaded handler returns before the pause starts.
+            // Queued below render priority so the window is drawn before the pause starts.
             this.Dispatcher.BeginInvoke(
                new Action<Object>((Object o) =>
                {
                    this.SleepAWhile();
 
-               }), DispatcherPriority.Normal, null);
+               }), DispatcherPriority.ContextIdle, null);
         }
 
         /// <summary>

@@ -27,12 +27,18 @@ namespace ValdeRix.Views
         }
         private void MyInitializeThis()
         {
+            // Removed first so a template applied again leaves a single subscription.
+            this.Unloaded -= new RoutedEventHandler(ControlBase_Unloaded);
             this.Unloaded += new RoutedEventHandler(ControlBase_Unloaded);
+            this.Loaded -= new RoutedEventHandler(ControlBase_Loaded);
             this.Loaded += new RoutedEventHandler(ControlBase_Loaded);
-            // Attached here and again on Loaded only when the field is null, so a control that
-            // loads after applying its template is not registered twice.
-            _objErrorEventRoutedEventHandler = new RoutedEventHandler(ExceptionValidationErrorHandler);
-            this.AddHandler(Validation.ErrorEvent, _objErrorEventRoutedEventHandler, true);
+            // Attached here and on Loaded only when the field is null, so a control that loads
+            // after applying its template, or applies it again, is not registered twice.
+            if (_objErrorEventRoutedEventHandler == null)
+            {
+                _objErrorEventRoutedEventHandler = new RoutedEventHandler(ExceptionValidationErrorHandler);
+                this.AddHandler(Validation.ErrorEvent, _objErrorEventRoutedEventHandler, true);
+            }
         }
         /// <summary>
         /// Same mapping as the editor window: exception-rule errors are added or removed by owner
@@ -44,10 +50,11 @@ namespace ValdeRix.Views
             ViewModelBase viewModel = this.DataContext as ViewModelBase;
             BindingExpression be = (BindingExpression)args.Error.BindingInError;
             if (be.DataItem == null) { return; }
+            // Without a view model there is nowhere to record the error.
+            if (viewModel == null) { return; }
 
             string ownerId = be.DataItem.ToString();
             string propName = be.ParentBinding.Path.Path;
-            // viewModel must be non-null here even though it is checked again below.
             propName = viewModel.GetPropertyFriendlyName(propName);
             StringBuilder sbMsg = new StringBuilder(1024);
 
