@@ -991,6 +991,10 @@ namespace ValdeRix.ViewModels
 							File.Copy(sOrigem, App.DBResFileName, true);
 							App.Registration = RegData.LoadRegistrationInfo();
 						}
+						else
+						{
+							throw new LocalHandledException("Nenhum arquivo foi restaurado. Informe o arquivo ValdeRix.mdb ou SilentRes.mdb.");
+						}
 					}
 					Util.MessageBox("Arquivo restaurado com sucesso!", App.StdMsgBoxTitle, MessageBoxButton.OK, MessageBoxImage.Information);
 				}

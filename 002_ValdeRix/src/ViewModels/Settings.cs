@@ -113,9 +113,15 @@ namespace ValdeRix.ViewModels
 
         ~Settings()
         {
-            // The finalizer saves through App.Connection. Save catches its own errors, but an
-            // invalid object still throws before its try block.
-            Save(null);
+            // The finalizer saves through App.Connection. Save throws for an invalid object or a
+            // failed write, and nothing may escape the finalizer thread.
+            try
+            {
+                Save(null);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         #endregion
@@ -591,8 +597,9 @@ namespace ValdeRix.ViewModels
 
         /// <summary>
         /// Validation runs before the try, so an invalid object throws to the caller; every later
-        /// failure, including database and registry errors, is swallowed. When conn is null the
-        /// method opens and closes App.Connection itself; a passed connection is left open.
+        /// failure, including database and registry errors, is handed to ThrowProcError. When conn
+        /// is null the method opens and closes App.Connection itself, also on failure; a passed
+        /// connection is left open.
         /// </summary>
         public void Save(OleDbConnection conn = null)
         {
@@ -607,8 +614,10 @@ namespace ValdeRix.ViewModels
 
                 if (conn == null)
                 {
+                    // Assigned after Open succeeds, so the finally closes only a connection this
+                    // call opened.
+                    App.Connection.Open();
                     connUsed = App.Connection;
-                    connUsed.Open();
                 }
                 else
                     connUsed = conn;
@@ -646,9 +655,8 @@ namespace ValdeRix.ViewModels
                 //Start the application 
                 RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 
-                // Reads the shared Instance, not this object, so saving another Settings object
-                // applies the Run entry of the loaded instance.
-                if (Instance.StartWithWindows)//Put your current path to this file. 
+                // Reads this object, so the Run entry follows the settings being saved.
+                if (StartWithWindows)//Put your current path to this file. 
                 {
                     // CodeBase is a file URI. The scheme is stripped and the slashes are flipped
                     // to build a quoted Windows path.
@@ -661,8 +669,14 @@ namespace ValdeRix.ViewModels
                 else
                     key.DeleteValue(App.AppTitle, false);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Util.ThrowProcError(ex, System.Reflection.MethodBase.GetCurrentMethod());
+            }
+            finally
+            {
+                if (conn == null && connUsed != null && connUsed.State == System.Data.ConnectionState.Open)
+                    connUsed.Close();
             }
 
         }
@@ -715,18 +729,17 @@ namespace ValdeRix.ViewModels
         #region validation
 
         /// <summary>
-        /// The delegates read Instance, not this object, so these rules validate the shared
-        /// instance whichever object calls IsValid.
+        /// The delegates read this object, so each Settings object validates its own values.
         /// </summary>
         protected override List<Rule> CreateRules()
         {
             List<Rule> ret = base.CreateRules();
-            ret.Add(new SimpleRule("PercentExtraZoomFactor", "Fator extra de zoom deve estar entre 10% e 1000%.", delegate() { if (Instance.PercentExtraZoomFactor >= 10 && Instance.PercentExtraZoomFactor <= 1000) return true; else return false; }));
-            ret.Add(new SimpleRule("MsgInterval", "Intervalo entre mensagens deve estar entre 1 e 60 segundos.", delegate() { if (Instance.MsgInterval >= 1 && Instance.MsgInterval <= 60) return true; else return false; }));
-            ret.Add(new SimpleRule("MsgDuration", "Duração de mensagens deve estar entre 0,01 e 5 segundos.", delegate() { if (Instance.MsgDuration >= 0.01f && Instance.MsgDuration <= 5) return true; else return false; }));
-            ret.Add(new SimpleRule("HoursErrorsReturn", "Horas para reapresentar exercícios não pode ser maior que 24 nem menor que zero.", delegate() { if (Instance.HoursErrorsReturn <= 24 && Instance.HoursErrorsReturn >= 0) return true; else return false; }));
-            ret.Add(new SimpleRule("DaysErrorsReturn", "Dias para reapresentar exercícios não pode ser maior que 30 nem menor que zero.", delegate() { if (Instance.DaysErrorsReturn <= 30 && Instance.DaysErrorsReturn >= 0) return true; else return false; }));
-            ret.Add(new SimpleRule("ErrorMsgDuration", "Duração de mensagens de erros deve estar entre 0,01 e 5 segundos.", delegate() { if (Instance.ErrorMsgDuration >= 0.01f && Instance.ErrorMsgDuration <= 5) return true; else return false; }));
+            ret.Add(new SimpleRule("PercentExtraZoomFactor", "Fator extra de zoom deve estar entre 10% e 1000%.", delegate() { if (this.PercentExtraZoomFactor >= 10 && this.PercentExtraZoomFactor <= 1000) return true; else return false; }));
+            ret.Add(new SimpleRule("MsgInterval", "Intervalo entre mensagens deve estar entre 1 e 60 segundos.", delegate() { if (this.MsgInterval >= 1 && this.MsgInterval <= 60) return true; else return false; }));
+            ret.Add(new SimpleRule("MsgDuration", "Duração de mensagens deve estar entre 0,01 e 5 segundos.", delegate() { if (this.MsgDuration >= 0.01f && this.MsgDuration <= 5) return true; else return false; }));
+            ret.Add(new SimpleRule("HoursErrorsReturn", "Horas para reapresentar exercícios não pode ser maior que 24 nem menor que zero.", delegate() { if (this.HoursErrorsReturn <= 24 && this.HoursErrorsReturn >= 0) return true; else return false; }));
+            ret.Add(new SimpleRule("DaysErrorsReturn", "Dias para reapresentar exercícios não pode ser maior que 30 nem menor que zero.", delegate() { if (this.DaysErrorsReturn <= 30 && this.DaysErrorsReturn >= 0) return true; else return false; }));
+            ret.Add(new SimpleRule("ErrorMsgDuration", "Duração de mensagens de erros deve estar entre 0,01 e 5 segundos.", delegate() { if (this.ErrorMsgDuration >= 0.01f && this.ErrorMsgDuration <= 5) return true; else return false; }));
             return ret;
         }
 
