@@ -54,8 +54,8 @@ namespace ValdeRix.ViewModels
                     }
                 #endregion
                     odr.Close();
-                    // Unlike the dictionary group there is no finally block here, so an exception
-                    // after opening depends on ThrowProcError for the connection state.
+                    // An exception after opening leaves the reader and connection to the finally
+                    // block below.
                     App.ResConnection.Close();
                     ((ObservableCollection<ResourceBase>)Children.SourceCollection).CollectionChanged += OnCollectionViewChanged;
                     Children.CurrentChanged += OnCurrentChanged;
@@ -63,6 +63,11 @@ namespace ValdeRix.ViewModels
                 catch (Exception pe)
                 {
                     Util.ThrowProcError(pe, MethodBase.GetCurrentMethod());
+                }
+                finally
+                {
+                    if (odr != null && !odr.IsClosed) odr.Close();
+                    if (App.ResConnection.State == System.Data.ConnectionState.Open) App.ResConnection.Close();
                 }
             }
         }

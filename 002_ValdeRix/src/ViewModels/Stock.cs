@@ -163,7 +163,7 @@ namespace ValdeRix.ViewModels
             get
             {
                 // The language pairs are queried when the view is empty or the DicLanguages flag
-                // is set. Rows from the query are added to the existing source collection.
+                // is set. Rows from the query replace those in the existing source collection.
                 if ((this.dicLanguages.Count == 0) || (this.UpdatesNeeded & UpdateStockLists.DicLanguages) != 0)
                 {
                     App.ResConnection.Open();
@@ -182,6 +182,7 @@ namespace ValdeRix.ViewModels
                         cmd = new OleDbCommand(sSubj, App.ResConnection as OleDbConnection);
                         cmd.CommandType = CommandType.Text;
                         rd = cmd.ExecuteReader();
+                        (this.dicLanguages.SourceCollection as ObservableCollection<SubjectPair>).Clear();
                         while (rd.Read())
                         {
                             SubjectPair SPair = new SubjectPair();
@@ -238,6 +239,7 @@ namespace ValdeRix.ViewModels
                         cmd = new OleDbCommand(sSubj, App.ResConnection as OleDbConnection);
                         cmd.CommandType = CommandType.Text;
                         rd = cmd.ExecuteReader();
+                        (this.idiomLanguages.SourceCollection as ObservableCollection<SubjectPair>).Clear();
                         while (rd.Read())
                         {
                             SubjectPair SPair = new SubjectPair();
@@ -292,6 +294,7 @@ namespace ValdeRix.ViewModels
                         cmd = new OleDbCommand(sSubj, App.ResConnection as OleDbConnection);
                         cmd.CommandType = CommandType.Text;
                         rd = cmd.ExecuteReader();
+                        (this.subjects.SourceCollection as ObservableCollection<SubjectPair>).Clear();
                         while (rd.Read())
                         {
                             SubjectPair SPair = new SubjectPair();
@@ -683,7 +686,7 @@ namespace ValdeRix.ViewModels
         {
             try
             {
-                SubjectPair sPair = this.DicLanguages.CurrentItem as SubjectPair;
+                SubjectPair sPair = this.dicLanguages.CurrentItem as SubjectPair;
                 if (sPair != null)
                 {
                     Dictionary s = new Dictionary(null, true);
@@ -719,7 +722,7 @@ namespace ValdeRix.ViewModels
         {
             try
             {
-                SubjectPair sPair = this.IdiomLanguages.CurrentItem as SubjectPair;
+                SubjectPair sPair = this.idiomLanguages.CurrentItem as SubjectPair;
                 if (sPair != null)
                 {
                     IdiomList il = new IdiomList(null, true);
@@ -805,19 +808,21 @@ namespace ValdeRix.ViewModels
 
             OleDbDataReader rd = null;
             OleDbDataReader rd2 = null;
+            string tmpfile = null;
+            BinaryWriter bw = null;
             if(bShowDlg == false)
                 return;
 
             try
             {
                 string fileName = opd.FileName;
-                string tmpfile = Path.GetTempFileName();
+                tmpfile = Path.GetTempFileName();
 
                 // The backup file is decrypted and then decompressed into a temporary file, which
                 // the queries below attach as an external database through the "[;DATABASE=path;]"
                 // prefix. The write must finish and the writer must be closed before the
                 // connection reads that file.
-                BinaryWriter bw = new BinaryWriter(new FileStream(tmpfile, FileMode.Create, FileAccess.Write));
+                bw = new BinaryWriter(new FileStream(tmpfile, FileMode.Create, FileAccess.Write));
                 bw.Write(Util.DecompressFileBytes(Util.DecryptFile(
                     fileName, Util.fileKey, Util.IV)));
                 bw.Close();
@@ -916,6 +921,12 @@ namespace ValdeRix.ViewModels
                 // helper assumes the caller has already opened it.
                 if (App.ResConnection.State == System.Data.ConnectionState.Open)
                     App.ResConnection.Close();
+
+                // On failure the writer and the decrypted temporary file are released here too.
+                if (bw != null)
+                    bw.Close();
+                if (tmpfile != null)
+                    File.Delete(tmpfile);
             }
         }
 

@@ -104,6 +104,7 @@ namespace ValdeRix.ViewModels {
                     sqlTran = App.ResConnection.BeginTransaction();
 
                     cmd = new OleDbCommand(commandString, App.ResConnection);
+                    cmd.Transaction = sqlTran;
                     cmd.CommandType = CommandType.Text;
                     // OLE DB parameters are bound by position, so the AddWithValue order must
                     // match the placeholder order in the SQL.
@@ -144,11 +145,11 @@ namespace ValdeRix.ViewModels {
                     if (Children != null) {
                         // The tree has three levels: first-letter groups, entries, and items. Only
                         // the items at the bottom level are saved.
-                        foreach (FirstLetterIdiomList fItem in Children.SourceCollection) {
+                        foreach (FirstLetterIdiomList fItem in Children.SourceCollection.OfType<FirstLetterIdiomList>()) {
                             if (fItem.Children != null) {
-                                foreach (IdiomEntry rItem in fItem.Children.SourceCollection) {
+                                foreach (IdiomEntry rItem in fItem.Children.SourceCollection.OfType<IdiomEntry>()) {
                                     if (rItem.Children != null) {
-                                        foreach (IdiomListItemResource m in rItem.Children.SourceCollection) {
+                                        foreach (IdiomListItemResource m in rItem.Children.SourceCollection.OfType<IdiomListItemResource>().ToList()) {
                                             m.Save();
                                             if (m.IsDeleted) rItem.Children.Remove(m);
                                         }
@@ -178,11 +179,11 @@ namespace ValdeRix.ViewModels {
                     App.ResConnection.Close();
 
                     if (Children != null) {
-                        foreach (FirstLetterIdiomList fItem in Children.SourceCollection) {
+                        foreach (FirstLetterIdiomList fItem in Children.SourceCollection.OfType<FirstLetterIdiomList>()) {
                             if (fItem.Children != null) {
-                                foreach (IdiomEntry rItem in fItem.Children.SourceCollection) {
+                                foreach (IdiomEntry rItem in fItem.Children.SourceCollection.OfType<IdiomEntry>()) {
                                     if (rItem.Children != null) {
-                                        foreach (IdiomListItemResource m in rItem.Children.SourceCollection) {
+                                        foreach (IdiomListItemResource m in rItem.Children.SourceCollection.OfType<IdiomListItemResource>().ToList()) {
                                             m.Save();
                                             if (m.IsDeleted) rItem.Children.Remove(m);
                                         }
@@ -198,6 +199,7 @@ namespace ValdeRix.ViewModels {
                     App.ResConnection.Open();
                     sqlTran = App.ResConnection.BeginTransaction();
                     cmd = new OleDbCommand(commandString, App.ResConnection);
+                    cmd.Transaction = sqlTran;
                     cmd.CommandType = CommandType.Text;
                     // Zero affected rows is accepted when the row is already gone; it is an error
                     // only if the row still exists.
@@ -228,7 +230,7 @@ namespace ValdeRix.ViewModels {
                     sqlTran = null;
                     App.ResConnection.Close();
 
-                    if (Children != null) ((ObservableCollection<IdiomListItemResource>)Children.SourceCollection).Clear();
+                    if (Children != null) ((ObservableCollection<ResourceBase>)Children.SourceCollection).Clear();
                 }
             } catch (Exception ex) {
                 // Every failure in Save is passed on with the current method info.
