@@ -477,15 +477,28 @@ namespace ValdeRix.ViewModels
                     }
                     else if (!this.IsDeleted)
                     {
-                        // The update path serializes the object as it is. Unlike the insert path,
-                        // it neither clears TempSoundFilename nor forces SaveToStock to false in
-                        // the stored data.
+                        // As in the insert path, the stored data has no TempSoundFilename and
+                        // SaveToStock false; both are restored right after serializing.
                         sql = "Update Messages Set MessageListId=@MessageListId,Type=@Type, Data=@Data,[Key]=@Key WHERE Id=@Id";
                         OleDbCommand cmd = new OleDbCommand(sql, App.Connection);
                         cmd.Transaction = trs;
                         cmd.Parameters.AddWithValue("@MessageListId", this.MessageListId);
                         cmd.Parameters.AddWithValue("@Type", this.Type);
+                        ISoundPlayer sp = this as ISoundPlayer;
+                        string tempSoundFilename = "";
+                        if (sp != null)
+                        {
+                            tempSoundFilename = sp.TempSoundFilename;
+                            sp.TempSoundFilename = "";
+                        }
+                        bool saveToStock = m_SaveToStock;
+                        m_SaveToStock = false;
                         cmd.Parameters.AddWithValue("@Data", Util.SerializeObject(this));
+                        m_SaveToStock = saveToStock;
+                        if (sp != null)
+                        {
+                            sp.TempSoundFilename = tempSoundFilename;
+                        }
                         cmd.Parameters.AddWithValue("@Key", this.Key);
                         cmd.Parameters.AddWithValue("@Id", this.Id);
                         // Retorna 0 se algum erro ocorreu.
@@ -566,13 +579,12 @@ namespace ValdeRix.ViewModels
             }
 
             this.CommandBindings = new CommandBindingCollection();
+            // The bindings stay on this instance only; the views copy them onto MessageEditVw
+            // (Util.RegisterCommandBindings). A class binding for Message, which is no UIElement,
+            // is never routed and would keep every instance alive in the CommandManager.
             CommandBinding copyBinding = new CommandBinding(ApplicationCommands.Copy, CopyCommandExecuted, CopyCommandCanExecute);
-            // Each call registers another class-level binding for Message, so every construction
-            // or deserialization adds a further registration with the CommandManager.
-            CommandManager.RegisterClassCommandBinding(typeof(Message), copyBinding);
             this.CommandBindings.Add(copyBinding);
             CommandBinding pasteBinding = new CommandBinding(ApplicationCommands.Paste, PasteCommandExecuted, PasteCommandCanExecute);
-            CommandManager.RegisterClassCommandBinding(typeof(Message), pasteBinding);
             this.CommandBindings.Add(pasteBinding);
             this.InputBindings = new InputBindingCollection();
         }
@@ -583,12 +595,11 @@ namespace ValdeRix.ViewModels
 
         /// <summary>
         /// Copying is refused when the parent list is author data owned by a different author than
-        /// the current settings. This handler dereferences parent, which is null when the message
-        /// has no owner.
+        /// the current settings. A message with no parent has no author check.
         /// </summary>
         private void CopyCommandExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            if (parent.IsAuthorData && ((IAuthorData)parent).AuthorId != ((IAuthorData)Settings.Instance).AuthorId)
+            if (parent != null && parent.IsAuthorData && ((IAuthorData)parent).AuthorId != ((IAuthorData)Settings.Instance).AuthorId)
             {
                 Util.MessageBox("Esta mensagem não pode ser copiada por ser conteúdo de autor.", "Lorsavan ValdeRix 4.0",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.Cancel, MessageBoxOptions.None);
@@ -615,7 +626,7 @@ namespace ValdeRix.ViewModels
         /// </summary>
         private void PasteCommandExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            if (parent.IsAuthorData && ((IAuthorData)parent).AuthorId != ((IAuthorData)Settings.Instance).AuthorId)
+            if (parent != null && parent.IsAuthorData && ((IAuthorData)parent).AuthorId != ((IAuthorData)Settings.Instance).AuthorId)
             {
                 Util.MessageBox("Esta mensagem não pode ser alterada por ser conteúdo de autor.", "Lorsavan ValdeRix 4.0",
                     MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.Cancel, MessageBoxOptions.None);
@@ -699,6 +710,9 @@ namespace ValdeRix.ViewModels
                         m.Ordinal = this.Parent.Messages.Count;
                         // A mensagem agora será uma NEW na lista.
                         m.MarkNew(true);
+                        // A fresh Key, so the insert does not share the original's Key and its Id
+                        // lookup, nor replace the original in InsertMessageWithOrdinal.
+                        m.Key = Guid.NewGuid().ToString().Replace("-", "");
                         // Coloca a mensagem em edição.
                         m.BeginEdit();
                         this.Parent.MessageInEdition = m;

@@ -55,7 +55,8 @@ namespace ValdeRix.ViewModels
         public MessageList()
         {
             MyInitializeThis();
-            Settings.Instance.PropertyChanged += new PropertyChangedEventHandler(Settings_Changed_Handler);
+            // Weak subscription: the Settings singleton must not keep every list alive.
+            PropertyChangedEventManager.AddHandler(Settings.Instance, Settings_Changed_Handler, String.Empty);
         }
 		
 		/// <summary>
@@ -712,27 +713,36 @@ namespace ValdeRix.ViewModels
             if (!IsNew)
             {
                 App.Connection.Open();
-                // The Id is concatenated into the SQL. It is an int, so it cannot carry SQL text.
-                OleDbDataReader rdr = Util.GetDataReader("Select Data, Id, MessageListId, Type From Messages Where MessageListId = " + this.Id.ToString(), null);
-                while (rdr.Read())
+                try
                 {
-                    Message m = Util.DesserializeObject<Message>(rdr, (int)MessageFields.DataOrdinal);
-                    m.Id = rdr.GetInt32((int)MessageFields.Id);
-                    m.Parent = this;
-                    m.MarkDirty(false);
-                    m.MarkNew(false);
-                    ((ObservableCollection<Message>)lcv.SourceCollection).Add(m);
-                }               
-                // The sort and the cleared flags are applied after loading, so the loaded items do
-                // not make the list look changed.
-                this.Messages = lcv;
-                this.Messages.SortDescriptions.Clear();
-                this.Messages.SortDescriptions.Add(new SortDescription("Ordinal", ListSortDirection.Ascending));
-                MarkChildChanged(false);
-                MarkDirty(false);
-                MarkNew(false);
-                rdr.Close();
-                App.Connection.Close();
+                    // The Id is concatenated into the SQL. It is an int, so it cannot carry SQL text.
+                    OleDbDataReader rdr = Util.GetDataReader("Select Data, Id, MessageListId, Type From Messages Where MessageListId = " + this.Id.ToString(), null);
+                    while (rdr.Read())
+                    {
+                        Message m = Util.DesserializeObject<Message>(rdr, (int)MessageFields.DataOrdinal);
+                        m.Id = rdr.GetInt32((int)MessageFields.Id);
+                        m.Parent = this;
+                        m.MarkDirty(false);
+                        m.MarkNew(false);
+                        ((ObservableCollection<Message>)lcv.SourceCollection).Add(m);
+                    }               
+                    // The sort and the cleared flags are applied after loading, so the loaded items do
+                    // not make the list look changed.
+                    this.Messages = lcv;
+                    this.Messages.SortDescriptions.Clear();
+                    this.Messages.SortDescriptions.Add(new SortDescription("Ordinal", ListSortDirection.Ascending));
+                    MarkChildChanged(false);
+                    MarkDirty(false);
+                    MarkNew(false);
+                    rdr.Close();
+                    App.Connection.Close();
+                }
+                finally
+                {
+                    // A failed read must not leave the shared connection and its reader open.
+                    if (App.Connection.State == ConnectionState.Open)
+                        App.Connection.Close();
+                }
             }
             else
                 this.messages = lcv;
@@ -1769,6 +1779,8 @@ namespace ValdeRix.ViewModels
 		{
 			try
 			{
+				// The lock object is not serialized, so EndOfMessages needs a new one.
+				objlock = new Object();
 				MyInitializeThis();
 			}
 			catch (Exception ex)
