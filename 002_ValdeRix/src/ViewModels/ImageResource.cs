@@ -36,6 +36,8 @@ namespace ValdeRix.ViewModels
                 {
                     this.imageData = value;
                     OnPropertyChanged("ImageData");
+                    // Resetting the cache makes the next read of Source decode the new bytes.
+                    this.Source = null;
                 }
             }
         }
@@ -136,13 +138,18 @@ namespace ValdeRix.ViewModels
         /// </summary>
         protected override void LoadChildren()
         {
+            System.Data.OleDb.OleDbDataReader reader = null;
             try
             {
                 using (new WpfHourGlass())
                 {
+                    // A reload first drops the handlers and sort of the previous load.
+                    ((ObservableCollection<ResourceBase>)this.Children.SourceCollection).CollectionChanged -= OnCollectionViewChanged;
+                    this.Children.CurrentChanged -= new EventHandler(OnCurrentChanged);
+                    this.Children.SortDescriptions.Clear();
                     ((ObservableCollection<ResourceBase>)this.Children.SourceCollection).Clear();
                     App.ResConnection.Open();
-                    System.Data.OleDb.OleDbDataReader reader = Util.GetResDataReader("Select Distinct C.Id, C.Category From ResourceCategory As C Inner Join Resources As R ON (C.Id = R.CategoryId And R.Type = " + ((int)this.Type).ToString() + ")  Order by C.Category", null);
+                    reader = Util.GetResDataReader("Select Distinct C.Id, C.Category From ResourceCategory As C Inner Join Resources As R ON (C.Id = R.CategoryId And R.Type = " + ((int)this.Type).ToString() + ")  Order by C.Category", null);
                     while (reader.Read())
                     {
                         Category category = new Category(this, true);
@@ -169,6 +176,7 @@ namespace ValdeRix.ViewModels
             }
             finally
             {
+                if (reader != null && reader.IsClosed == false) reader.Close();
                 if (App.ResConnection.State == System.Data.ConnectionState.Open)
                 {
                     App.ResConnection.Close();

@@ -187,6 +187,8 @@ namespace ValdeRix.ViewModels
           // sound itself.
           if (!value)
             reversedBytes = null;
+          // The audio stream holds the old direction, so the next read builds it again.
+          m_AudioStream = null;
 
           OnPropertyChanged("PlaySoundReversed");
         }
@@ -355,6 +357,7 @@ namespace ValdeRix.ViewModels
               FileStream stream = File.OpenRead(fileName);
               soundBytes = new byte[stream.Length];
               stream.Read(soundBytes, 0, (int)stream.Length);
+              stream.Close();
             }
 
             //Verifica se a WaveStream pode ser formada corretamente.
@@ -378,6 +381,7 @@ namespace ValdeRix.ViewModels
             FileStream stream = File.OpenRead(fileName);
             soundBytes = new byte[stream.Length];
             stream.Read(soundBytes, 0, (int)stream.Length);
+            stream.Close();
 
             //Salva os bytes em arquivo temporário e fica com o nome do arquivo.
             TempSoundFilename = Util.SaveDataInTempFile(soundBytes, "mp3");
@@ -550,7 +554,7 @@ namespace ValdeRix.ViewModels
       int bitesPerSample = 0;
       List<GenericChunck> chuncks;
 
-      Stream sourceStream = File.OpenRead(inputFile);
+      Stream sourceStream = new MemoryStream(File.ReadAllBytes(inputFile));
       BinaryReader sourceReader = new BinaryReader(sourceStream);
 
       RIFF_Header riff = new RIFF_Header();
@@ -645,7 +649,7 @@ namespace ValdeRix.ViewModels
       data.Data = newData;
 
       //Now it writes the file back out the same as it came in:
-      Stream output = File.OpenWrite(outputFile);
+      Stream output = File.Create(outputFile);
       BinaryWriter writeOut = new BinaryWriter(output);
       for (int listLoc = 0; listLoc < chuncks.Count; listLoc++)
       {
@@ -703,7 +707,7 @@ namespace ValdeRix.ViewModels
     public void SetSoundAudioStream()
     {
       // This does nothing while a stream already exists. Clearing m_AudioStream, which the
-      // SoundBytes setter does, is what forces a rebuild.
+      // SoundBytes and PlaySoundReversed setters do, is what forces a rebuild.
       if (m_AudioStream != null)
         return;
 

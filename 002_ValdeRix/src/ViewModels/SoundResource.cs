@@ -32,6 +32,8 @@ namespace ValdeRix.ViewModels
         if (value != soundData)
         {
           soundData = value;
+          // The reversed copy was made from the old sound, so it is rebuilt from the new one.
+          ReversedBytes = null;
           OnPropertyChanged("SoundData");
         }
       }

@@ -40,13 +40,18 @@ namespace ValdeRix.ViewModels
         protected override void LoadChildren() {
             // Rebuilds the child categories of this root: only categories that hold at least one
             // resource of this node's type, each added once.
+            OleDbDataReader dr = null;
             try {
                 using (new WpfHourGlass()) {
+                    // A reload first drops the handlers and sort of the previous load.
+                    ((ObservableCollection<ResourceBase>)this.Children.SourceCollection).CollectionChanged -= OnCollectionViewChanged;
+                    this.Children.CurrentChanged -= this.OnCurrentChanged;
+                    this.Children.SortDescriptions.Clear();
                     ((ObservableCollection<ResourceBase>)this.Children.SourceCollection).Clear();
                     // The connection is shared through App.ResConnection, so the finally block
                     // closes it again on the error path.
                     App.ResConnection.Open();
-                    OleDbDataReader dr = Util.GetResDataReader("Select Distinct C.Id, C.Category " +
+                    dr = Util.GetResDataReader("Select Distinct C.Id, C.Category " +
                         "From ResourceCategory As C " +
                         "Inner Join Resources As R ON (C.Id = R.CategoryId And R.Type = " + ((int)this.Type).ToString() + ") " +
                         " Order by C.Category", null);
@@ -77,6 +82,7 @@ namespace ValdeRix.ViewModels
                 Util.ThrowProcError(e, System.Reflection.MethodBase.GetCurrentMethod());
             }
             finally {
+                if (dr != null && dr.IsClosed == false) dr.Close();
                 if (App.ResConnection.State == System.Data.ConnectionState.Open) {
                     App.ResConnection.Close();
                 }
