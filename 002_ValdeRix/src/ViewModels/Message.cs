@@ -569,6 +569,10 @@ namespace ValdeRix.ViewModels
         /// the serialized data is kept, and a new one is generated only when Key is null. Example:
         /// a GUID yields 32 hex characters once its dashes are removed.
         /// </summary>
+        // The class bindings are registered by the first message only: a registration cannot be
+        // removed and would keep every later message alive in the CommandManager.
+        private static bool m_ClassBindingsRegistered;
+
         private void MyInitializeThis()
         {
             // Se a mensagem foi criada e adicionada à lista no ato (PreviewMouseDown),
@@ -579,12 +583,14 @@ namespace ValdeRix.ViewModels
             }
 
             this.CommandBindings = new CommandBindingCollection();
-            // The bindings stay on this instance only; the views copy them onto MessageEditVw
-            // (Util.RegisterCommandBindings). A class binding for Message, which is no UIElement,
-            // is never routed and would keep every instance alive in the CommandManager.
             CommandBinding copyBinding = new CommandBinding(ApplicationCommands.Copy, CopyCommandExecuted, CopyCommandCanExecute);
+            if (!m_ClassBindingsRegistered)
+                CommandManager.RegisterClassCommandBinding(typeof(Message), copyBinding);
             this.CommandBindings.Add(copyBinding);
             CommandBinding pasteBinding = new CommandBinding(ApplicationCommands.Paste, PasteCommandExecuted, PasteCommandCanExecute);
+            if (!m_ClassBindingsRegistered)
+                CommandManager.RegisterClassCommandBinding(typeof(Message), pasteBinding);
+            m_ClassBindingsRegistered = true;
             this.CommandBindings.Add(pasteBinding);
             this.InputBindings = new InputBindingCollection();
         }

@@ -742,8 +742,8 @@ namespace ValdeRix.ViewModels
                     // "(word".
                     sTemp = Regex.Replace(sTemp, @"[\(\[\{\-]\s+", (m) => { return m.Value.Trim(); });
                     // Inserts a space after punctuation that is directly followed by a non-space
-                    // character other than a dot, so an ellipsis stays whole. For example "a,b" becomes "a, b", so each side becomes its own
-                    // word match.
+                    // character other than a dot, so an ellipsis stays whole. For example "a,b"
+                    // becomes "a, b", so each side becomes its own word match.
                     LoadedText = Regex.Replace(sTemp, @"([\.\?\!\:;—§,]|\.{3})[^\s\.]", (m) =>
                     {
 

@@ -306,7 +306,7 @@ namespace ValdeRix.Views
 
         private void VerticaSplitter_MouseLeave(object sender, MouseEventArgs e)
         {
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
 
         private void HorizontalSplitter_MouseEnter(object sender, MouseEventArgs e)
@@ -316,7 +316,7 @@ namespace ValdeRix.Views
 
         private void HorizontalSplitter_MouseLeave(object sender, MouseEventArgs e)
         {
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
 
         private void CbMsgType_SelectionChanged(object sender, SelectionChangedEventArgs e)
