@@ -80,33 +80,39 @@ namespace ValdeRix.ViewModels
 
         /// <summary>
         /// Only instances that implement ISoundPlayer, still have a Parent, and are still found in
-        /// that Parent by Key delete their temporary sound file. Errors from File.Delete are
-        /// swallowed because a finalizer must not throw.
+        /// that Parent by Key delete their temporary sound file. Every error is swallowed because
+        /// a finalizer must not throw.
         /// </summary>
         ~Message()
         {
-            ISoundPlayer si = this as ISoundPlayer;
-            if (si != null)
+            try
             {
-                if (Parent != null)
+                ISoundPlayer si = this as ISoundPlayer;
+                if (si != null)
                 {
-                    // Todas as mensagens já carregadas.
-                    if (Parent.LookForMessage(this.Key) != null)
+                    if (Parent != null)
                     {
-                        // Existe um arquivo temporário de som sendo usado por este objeto.
-                        // Estou no caso de uma mensagem de som.
-                        if (si.TempSoundFilename.Trim().Length > 0)
+                        // Todas as mensagens já carregadas.
+                        if (Parent.LookForMessage(this.Key) != null)
                         {
-                            try
+                            // Existe um arquivo temporário de som sendo usado por este objeto.
+                            // Estou no caso de uma mensagem de som.
+                            if (si.TempSoundFilename.Trim().Length > 0)
                             {
-                                File.Delete(si.TempSoundFilename);
-                            }
-                            catch
-                            {
+                                try
+                                {
+                                    File.Delete(si.TempSoundFilename);
+                                }
+                                catch
+                                {
+                                }
                             }
                         }
                     }
                 }
+            }
+            catch
+            {
             }
         }
 
