@@ -570,15 +570,15 @@ namespace ValdeRix.ViewModels
 
         #region "MyInitializeThis"
 
+        // The class bindings are registered by the first message only: a registration cannot be
+        // removed and would keep every later message alive in the CommandManager.
+        private static bool m_ClassBindingsRegistered;
+
         /// <summary>
         /// Runs from the constructor and again after deserialization. A Key already restored from
         /// the serialized data is kept, and a new one is generated only when Key is null. Example:
         /// a GUID yields 32 hex characters once its dashes are removed.
         /// </summary>
-        // The class bindings are registered by the first message only: a registration cannot be
-        // removed and would keep every later message alive in the CommandManager.
-        private static bool m_ClassBindingsRegistered;
-
         private void MyInitializeThis()
         {
             // Se a mensagem foi criada e adicionada à lista no ato (PreviewMouseDown),
